@@ -1,0 +1,8 @@
+namespace Zalsabex.Api
+{
+    public sealed class ConvenienceSwitchResult
+    {
+        public bool IsSuccess { get; set; }
+        public string Reason { get; set; }
+    }
+}

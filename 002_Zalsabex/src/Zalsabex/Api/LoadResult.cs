@@ -1,0 +1,28 @@
+namespace Zalsabex.Api
+{
+    using Zalsabex.Browse;
+    using Zalsabex.JSONExtensions;
+    using Sood;
+    using System.Collections.Generic;
+    using System.Dynamic;
+    using System.Linq;
+
+    public sealed class LoadResult
+    {
+        public LoadResult(JSONExtensions.JDictionary jd)
+        {
+            // A missing "items" key yields an empty Items list; elements that are not dictionaries
+            // reach BrowseItem as null.
+            this.Items = (from x in jd.GetListOrEmpty("items") select new BrowseItem(x as JSONExtensions.JDictionary)).ToList<BrowseItem>();
+            this.Offset = jd.GetInt("offset");
+            // A "list" value that is not a dictionary reaches BrowseList as null.
+            this.List = new BrowseList(((object)jd).GetObject("list") as JSONExtensions.JDictionary);
+        }
+
+        public IList<BrowseItem> Items { get; set; }
+
+        public int Offset { get; set; }
+
+        public BrowseList List { get; set; }
+    }
+}
