@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using Stopwatch = System.Diagnostics.Stopwatch;
 using Crestron.SimplSharp;
 using Zalsabex;
 using Zalsabex.Api;

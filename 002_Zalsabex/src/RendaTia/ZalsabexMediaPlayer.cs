@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using Crestron.CRPC;
 using Crestron.SimplSharp;
 using Crestron.CRPC.Common;
@@ -243,7 +244,7 @@ namespace RendaTia
                     // the no-image path remains.
                     if (!string.IsNullOrEmpty(_output.Zone.NowPlaying.ImageKey))
                     {
-                        art_url = _dev_mod.GetImageUrl(_output.Zone.NowPlaying.ImageKey);
+                        art_url = _dev_mod.GetImageUrl(_output.Zone.NowPlaying.ImageKey, ScaleType.Fit, 512, 512, ImageFormat.Unspecified);
                     }
                 }
 

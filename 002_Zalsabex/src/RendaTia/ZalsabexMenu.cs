@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Crestron.SimplSharp;
 using Crestron.CRPC;
 using Crestron.CRPC.Common;
-using Crestron.CRPCConnectionHelper;
 using Zalsabex;
 
 namespace RendaTia

@@ -9,6 +9,9 @@ namespace Zalsabex
     /// </summary>
     static class SOODUtils
     {
+        internal const byte TYPE_QUERY = (byte)'Q';
+        internal const byte TYPE_RESPONSE = (byte)'R';
+
         internal static byte[] Build(byte type, Dictionary<string, string> args)
         {
             using (var m = new MemoryStream())

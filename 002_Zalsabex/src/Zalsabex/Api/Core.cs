@@ -82,21 +82,22 @@ namespace Zalsabex.Api
 			try { tcpClient.Nagle = false; }
 			catch { }
 			tcpClient.ConnectToServerAsync((o) => {
-				var conn = MooConnection.FromClient(tcpClient);
+				var conn = new MooConnection(new MooSocketTransport(new ClientSocket(tcpClient)));
 				// The handler is attached and _connection set before Start, so a disconnect after
 				// starting reaches Disconnected.
 				conn.Disconnected += ev_connection_disconnected;
+				conn.RequestReceived += OnRequestReceived;
 				_connection = conn;
 				conn.Start();
 
-				var moo = conn.CreateMessage("REQUEST");
-				moo.RequestId = conn.RequestIdFactory.AllocateMessageRequestId();
+				var moo = new MooMessage();
 				moo.Name = "com.roonlabs.registry:1/register";
 				moo.SetHeader("Content-Type", "application/json");
 
 				// Tokens are stored per server UniqueId, so each server gets back the token it
 				// issued last.
-				string token = _extension.ExtensionState.GetToken(UniqueId);
+				string token;
+				_extension.ExtensionState.TryGetToken(UniqueId, out token);
 
 				var body = new JDictionary();
 				body.Add("extension_id", _extension.ExtensionInfo.ExtensionId);
@@ -119,11 +120,11 @@ namespace Zalsabex.Api
 					body.Add("dev", true);
 				}
 
-				moo.Body = JSON.JsonEncode(body).ToUTF8();
+				moo.Content.Set(JSON.JsonEncode(body));
 
 				Debug.WriteLine("[core] sending register request");
 
-				moo.SendRequest((response) => {
+				conn.Request(moo, (response) => {
 					if (response == null)
 					{
 						Debug.WriteLine("[core] response == null");

@@ -111,6 +111,7 @@ namespace Zalsabex.Api {
             }
         }
 
+        [ProvidesService("com.roonlabs.ping:1")]
         public class PingService : IServiceProvider {
             public IList<string> ServiceIds
             {
@@ -214,7 +215,7 @@ namespace Zalsabex.Api {
 
         public event Action<Extension, Core> CoreFound;
 
-        public ExtensionInfo Info {
+        public ExtensionInfo ExtensionInfo {
             get {
                 return _info;
             }

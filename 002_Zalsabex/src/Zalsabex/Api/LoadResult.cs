@@ -1,22 +1,20 @@
 namespace Zalsabex.Api
 {
-    using Zalsabex.Browse;
     using Zalsabex.JSONExtensions;
-    using Sood;
     using System.Collections.Generic;
     using System.Dynamic;
     using System.Linq;
 
     public sealed class LoadResult
     {
-        public LoadResult(JSONExtensions.JDictionary jd)
+        public LoadResult(JDictionary jd)
         {
             // A missing "items" key yields an empty Items list; elements that are not dictionaries
             // reach BrowseItem as null.
-            this.Items = (from x in jd.GetListOrEmpty("items") select new BrowseItem(x as JSONExtensions.JDictionary)).ToList<BrowseItem>();
+            this.Items = (from x in jd.GetListOrEmpty("items") select new BrowseItem(x as JDictionary)).ToList<BrowseItem>();
             this.Offset = jd.GetInt("offset");
             // A "list" value that is not a dictionary reaches BrowseList as null.
-            this.List = new BrowseList(((object)jd).GetObject("list") as JSONExtensions.JDictionary);
+            this.List = new BrowseList(((object)jd).GetObject("list") as JDictionary);
         }
 
         public IList<BrowseItem> Items { get; set; }

@@ -9,7 +9,7 @@ namespace Zalsabex.Api
 	/// <summary>
 	/// Output.
 	/// </summary>
-	public class Output : INotifyPropertyChanged
+	public class Output : INotifyPropertyChanged, ZoneOrOutput
 	{
 		private readonly TransportService _service;
 

@@ -1,6 +1,5 @@
 using Zalsabex.JSONExtensions;
 using Zalsabex.Moo;
-using Zalsabex.ExtensionFunctions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -98,6 +98,10 @@ namespace Zalsabex.Api {
                 .ToList();
         }
 
+        public static IList<string> GetRequiredServiceIds(Extension e) { return e.RequiredServices.Keys.ToList(); }
+        public static IList<string> GetOptionalServiceIds(Extension e) { return e.OptionalServices.Keys.ToList(); }
+        public static IList<string> GetProvidedServiceIds(Extension e) { return e.ProvidedServices.Keys.ToList(); }
+
         /// <summary>
         /// The consumer type must carry ConsumesService and expose a constructor taking (Core,
         /// string); the core must also offer that service, or NotSupportedException is thrown.

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 
-using Zalsabex.API;
 using Zalsabex.JSONExtensions;
 
 namespace Zalsabex.Api

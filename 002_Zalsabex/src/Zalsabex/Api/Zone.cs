@@ -9,7 +9,7 @@ namespace Zalsabex.Api
 	/// <summary>
 	/// Zone.
 	/// </summary>
-	public class Zone : INotifyPropertyChanged
+	public class Zone : INotifyPropertyChanged, ZoneOrOutput
 	{
 		private readonly TransportService _service;
 

@@ -12,7 +12,7 @@ namespace Zalsabex.Moo {
         /// </summary>
         private bool                 _isCleanShutdown;
         private Exception            _exception;
-        private Zalsabex.Moo.Result      _result;
+        private Zalsabex.Result      _result;
         
         /// <summary>
         /// Indicates a clean shutdown.
@@ -35,7 +35,7 @@ namespace Zalsabex.Moo {
         /// <summary>
         /// Set if the connection was shut down due to a Moo result; otherwise <c>null</c>.
         /// </summary>
-        public Zalsabex.Moo.Result Result
+        public Zalsabex.Result Result
         {
             get => _result;
             set => _result = value;

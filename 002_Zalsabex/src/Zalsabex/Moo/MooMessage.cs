@@ -211,3 +211,80 @@ namespace Zalsabex.Moo {
         }
     }
 }
+
+namespace Zalsabex.Moo {
+    /// <summary>
+    /// One MOO message: the verb and name of its first line, its headers, and its body. The request
+    /// id, content type and content length live in the headers, so the formatter writes them with
+    /// the rest.
+    /// </summary>
+    public class MooMessage {
+        readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
+        readonly MooContent _content = new MooContent();
+
+        public string Verb { get; set; }
+        public string Name { get; set; }
+        public MooContent Content { get { return _content; } }
+        public IEnumerable<KeyValuePair<string, string>> Headers { get { return _headers; } }
+
+        public string RequestId { get { return GetHeader("Request-Id"); } set { SetHeader("Request-Id", value); } }
+        public string ContentType { get { return GetHeader("Content-Type"); } set { SetHeader("Content-Type", value); } }
+
+        /// <summary>
+        /// Null when the header is absent; a value that is not a non-negative number is refused.
+        /// </summary>
+        public int? ContentLength {
+            get {
+                string s = GetHeader("Content-Length");
+                int n;
+                if (s == null) return null;
+                if (!int.TryParse(s, System.Globalization.NumberStyles.None, null, out n))
+                    throw new MooInvalidMessageException("invalid content length: '" + s + "'");
+                return n;
+            }
+        }
+
+        public string GetHeader(string name) {
+            string value;
+            return _headers.TryGetValue(name, out value) ? value : null;
+        }
+
+        /// <summary>
+        /// A null value removes the header.
+        /// </summary>
+        public void SetHeader(string name, string value) {
+            if (value == null) _headers.Remove(name);
+            else _headers[name] = value;
+        }
+
+        /// <summary>
+        /// A received message needs a verb, a name, a request id and a body of the length it
+        /// announced.
+        /// </summary>
+        public void ValidateIncoming() {
+            Validate();
+            if ((ContentLength ?? 0) != _content.Count)
+                throw new MooInvalidMessageException("content length does not match the body");
+        }
+
+        /// <summary>
+        /// Sets Content-Length from the body before checking, so the header always matches it.
+        /// </summary>
+        public void ValidateOutgoing() {
+            SetHeader("Content-Length", _content.Count > 0 ? _content.Count.ToString() : null);
+            Validate();
+        }
+
+        void Validate() {
+            if (string.IsNullOrEmpty(Verb) || Verb.Contains(" "))
+                throw new MooInvalidMessageException("invalid verb: '" + Verb + "'");
+            if (string.IsNullOrEmpty(Name) || Name.Contains(" "))
+                throw new MooInvalidMessageException("invalid name: '" + Name + "'");
+            if (string.IsNullOrEmpty(RequestId))
+                throw new MooInvalidMessageException("missing request id");
+            foreach (var h in _headers)
+                if (h.Key.Length == 0 || h.Key.Any(c => char.IsWhiteSpace(c) || char.IsControl(c) || c == ':') || h.Value.Any(char.IsControl))
+                    throw new MooInvalidMessageException("invalid header: '" + h.Key + "'");
+        }
+    }
+}

@@ -22,7 +22,7 @@ namespace Zalsabex.Moo
         public SocketErrorCodes ReceiveDataAsync(ReceiveCallback pFunctionCallback)
         {
             Debug.WriteTrace("server socket, receive data async");
-            return _server.ReceiveDataAsync((server, client_index, count) =>
+            return _server.ReceiveDataAsync(_client_index, (server, client_index, count) =>
             {
                 Debug.WriteTrace("server socket, receive data callback");
                 byte[] buf = new byte[count];

@@ -59,7 +59,7 @@ namespace Zalsabex.Api.BridgeHiding
                 NotifyRegister (cx, message);
             } else if (_core != null) {
                 _core.Connection.Request (message, response => {
-                    cx.Complete (response);
+                    if (response.Verb == MooVerb.Continue) cx.Continue (response); else cx.Complete (response);
                 });
             }
         }

@@ -1,7 +1,6 @@
 using System;
 
 using Zalsabex.Moo;
-using Zalsabex.UI;
 
 namespace Zalsabex.Api.BridgeHiding
 {
