@@ -31,13 +31,22 @@ namespace Crestron.SimplSharp.CrestronSockets
     public delegate void TCPServerSendCallback(TCPServer server, uint clientIndex, int numberOfBytesSent);
     public delegate void UDPServerReceiveCallback(UDPServer server, int numberOfBytesReceived);
 
-    static class Sockets
+    public static class Sockets
     {
         internal static Socket Reusable(SocketType type, ProtocolType protocol)
         {
             var s = new Socket(AddressFamily.InterNetwork, type, protocol);
-            s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            ReuseAddress(s);
             return s;
+        }
+
+        /// <summary>
+        /// SO_REUSEADDR alone (Linux: level 1, option 2); .NET's ReuseAddress also sets SO_REUSEPORT,
+        /// under which a datagram to one address of a shared port can be lost.
+        /// </summary>
+        public static void ReuseAddress(Socket s)
+        {
+            s.SetRawSocketOption(1, 2, BitConverter.GetBytes(1));
         }
 
         /// <summary>Receives into buffer on a worker thread; a closed or failed socket reports 0 bytes.</summary>

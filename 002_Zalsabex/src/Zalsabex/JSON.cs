@@ -3,6 +3,7 @@ using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using Zalsabex.JSONExtensions;
 
@@ -22,7 +23,7 @@ namespace Zalsabex
         {
             using (var ms = new MemoryStream())
             {
-                using (var w = new Utf8JsonWriter(ms))
+                using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
                     Write(w, value);
                 return Encoding.UTF8.GetString(ms.ToArray());
             }
