@@ -12,7 +12,7 @@ namespace Tests
     /// <summary>
     /// The running system, shared by every test that needs it (the module maps, the SOOD singleton
     /// and UDP 9003 are process-wide): the stand-in server in-process, and the start's control
-    /// system with three zones, made ready as a user would.
+    /// system with four device modules (three get an output), made ready as a user would.
     /// </summary>
     public class SystemFixture : IDisposable
     {
@@ -27,11 +27,12 @@ namespace Tests
             var dir = Path.Combine(Path.GetTempPath(), "zalsabex-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Environment.CurrentDirectory = dir;
+            ThreadPool.SetMinThreads(32, 32);
             Server = new CoreServer(new Options { TcpPort = 9110, HttpPort = 9111 });
             Server.Log += ServerLog.Enqueue;
             Server.Start();
 
-            System = new ControlSystem.ControlSystem(new[] { "Kitchen", "Office", "Patio" });
+            System = new ControlSystem.ControlSystem(new[] { "Kitchen", "Office", "Patio", "Spare" });
             System.Output += line =>
             {
                 Lines.Enqueue(line);
@@ -39,7 +40,7 @@ namespace Tests
                 Values[line.Substring(0, eq)] = line.Substring(eq + 3);
             };
             System.Input("system READY 1");
-            for (int i = 1; i <= 3; i++) System.Input(i + " READY 1");
+            for (int i = 1; i <= 4; i++) System.Input(i + " READY 1");
             for (int i = 1; i <= 3; i++) WaitFor(i + " ISAVAILABLE_FB", "1");
         }
 

@@ -262,6 +262,7 @@ namespace RendaTia
                     // set timer for delay equal to the remaining ms < 50 since last vol change
                     // inside timer, reset the pending timer flag and call _change_volume recursively with new value
                     _vol_timer_pending = true;
+                    _vol_value_pending = new_volume;
                     // The delay is whatever remains of the 50 ms window. For example, 30 ms after
                     // the last send the timer fires in 20 ms. Inside the callback the stopwatch
                     // has reached 50 ms, so the send goes through at once.
@@ -1171,25 +1172,21 @@ namespace RendaTia
         }
 
         /// <summary>
-        /// Formats seconds as m:ss, with an hours field only when the time is over an hour. For
-        /// example, 125 gives "2:05" and 7 gives "0:07".
+        /// Formats seconds as m:ss, or h:mm:ss from an hour on. For example, 125 gives "2:05", 7
+        /// gives "0:07" and 3725 gives "1:02:05".
         /// </summary>
         string _format_time(int secs)
         {
             string str = "";
-            if (secs > 60*60)
+            if (secs >= 60*60)
             {
                 str += Math.Floor((double)(secs/(60*60))) + ":";
                 secs %= 60*60;
+                // After an hours field the minutes take two digits.
+                if (secs < 10*60) str += "0";
             }
-            if (secs > 60)
-            {
-                str += Math.Floor((double)(secs/60)) + ":";
-                secs %= 60;
-            }
-
-            // Below a minute there is no minutes field yet, so a leading "0:" is added.
-            if (str == "") str = "0:";
+            str += Math.Floor((double)(secs/60)) + ":";
+            secs %= 60;
 
             if (secs >= 10)
             {
