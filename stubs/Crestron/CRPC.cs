@@ -9,9 +9,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.Encodings.Web;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using Crestron.CRPC;
+using Crestron.CRPC.Common;
 
 namespace Crestron.CRPC
 {
@@ -73,7 +74,7 @@ namespace Crestron.CRPC.Common
     public class StateChangedEventArgs : EventArgs
     {
         public StateChangedEventArgs(Dictionary<string, object> changes) { Changes = changes; }
-        [JsonExtensionData] public Dictionary<string, object> Changes { get; private set; }
+        public Dictionary<string, object> Changes { get; private set; }
     }
 
     public class BusyEventArgs : EventArgs
@@ -159,7 +160,7 @@ namespace CRPCConnectionHelper
 {
     public class CRPCConnection
     {
-        static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
+        static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         readonly Dictionary<string, object> _objects = new Dictionary<string, object>();
         simplsharpstringcallback _send;
 
@@ -185,7 +186,8 @@ namespace CRPCConnectionHelper
 
         CrpcEventHandler<T> Forwarder<T>(string method)
         {
-            return (sender, args) => Send(new Dictionary<string, object> { { "method", method }, { "params", args } });
+            return (sender, args) => Send(new Dictionary<string, object> { { "method", method },
+                { "params", args is StateChangedEventArgs ? ((StateChangedEventArgs)(object)args).Changes : (object)args } });
         }
 
         void Send(Dictionary<string, object> message)

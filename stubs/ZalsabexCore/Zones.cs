@@ -61,7 +61,7 @@ namespace ZalsabexCore
                 { "zone_id", z.Id }, { "display_name", z.Name }, { "state", z.State }, { "settings", z.Settings },
                 { "outputs", new JList(z.Outputs.Select(o => (object)new JDictionary(o) {
                     { "zone_id", z.Id }, { "can_group_with_output_ids", new JList(All.SelectMany(x => x.Outputs).Select(x => x["output_id"])) } })) },
-                { "is_play_allowed", track != null && z.State != "playing" },
+                { "is_play_allowed", track != null && z.State != "playing" && z.State != "loading" },
                 { "is_pause_allowed", track != null && z.State == "playing" },
                 { "is_seek_allowed", track != null },
                 { "is_previous_allowed", track != null },
