@@ -36,8 +36,8 @@ namespace ZalsabexCore
         readonly Options _options;
         readonly List<Socket> _sockets = new List<Socket>();
         readonly HttpListener _http = new HttpListener();
-        readonly List<Link> _zone_subscribers = new List<Link>();
-        readonly Dictionary<Link, string> _zone_subscriptions = new Dictionary<Link, string>();
+        /// <summary>Zone subscriptions by subscription key: the link and the request that Changed goes on.</summary>
+        readonly Dictionary<string, KeyValuePair<Link, string>> _zone_subscriptions = new Dictionary<string, KeyValuePair<Link, string>>();
 
         public readonly object Lock = new object();
         public readonly Zones Zones;
@@ -269,9 +269,10 @@ namespace ZalsabexCore
                     r => Print("save_settings: {0}", r.Name));
         }
 
-        static void ControlsChanged(string svc, Dictionary<string, JDictionary> controls, MooMessage m)
+        void ControlsChanged(string svc, Dictionary<string, JDictionary> controls, MooMessage m)
         {
             var body = m.ContentAsJSON();
+            Print("controls: {0} {1} {2}", svc, m.Name, body.ToOneLine());
             lock (controls)
             {
                 foreach (var key in new[] { "controls", "controls_added", "controls_changed" })
@@ -300,15 +301,15 @@ namespace ZalsabexCore
             switch (method)
             {
                 case "subscribe_zones":
-                    _zone_subscriptions[link] = req.RequestId;
+                    _zone_subscriptions[body.GetString("subscription_key")] = new KeyValuePair<Link, string>(link, req.RequestId);
                     link.Reply(req, MooVerb.Continue, "Subscribed", new JDictionary("zones", new JList(Zones.All.Select(z => (object)Zones.ToJson(z)))));
                     break;
                 case "unsubscribe_zones":
-                    string rid;
-                    if (_zone_subscriptions.TryGetValue(link, out rid))
+                    KeyValuePair<Link, string> sub;
+                    if (_zone_subscriptions.TryGetValue(body.GetString("subscription_key"), out sub))
                     {
-                        _zone_subscriptions.Remove(link);
-                        link.Send(new MooMessage { Verb = MooVerb.Complete, Name = "Unsubscribed", RequestId = rid });
+                        _zone_subscriptions.Remove(body.GetString("subscription_key"));
+                        link.Send(new MooMessage { Verb = MooVerb.Complete, Name = "Unsubscribed", RequestId = sub.Value });
                     }
                     link.Reply(req, MooVerb.Complete, "Success", null);
                     break;
@@ -331,17 +332,22 @@ namespace ZalsabexCore
             if (changes.Added.Count > 0) jd["zones_added"] = new JList(changes.Added.Select(z => (object)Zones.ToJson(z)));
             var changed = changes.Changed.Except(changes.Added).Where(z => Zones.All.Contains(z)).ToList();
             if (changed.Count > 0) jd["zones_changed"] = new JList(changed.Select(z => (object)Zones.ToJson(z)));
-            foreach (var kv in _zone_subscriptions.ToList())
+            foreach (var sub in _zone_subscriptions.Values.ToList())
             {
-                var m = new MooMessage { Verb = MooVerb.Continue, Name = "Changed", RequestId = kv.Value, ContentType = "application/json" };
+                var m = new MooMessage { Verb = MooVerb.Continue, Name = "Changed", RequestId = sub.Value, ContentType = "application/json" };
                 m.Content.Set(jd.ToOneLine());
-                kv.Key.Send(m);
+                sub.Key.Send(m);
             }
         }
 
         internal void Dropped(Link link)
         {
-            lock (Lock) { Links.Remove(link); _zone_subscriptions.Remove(link); }
+            lock (Lock)
+            {
+                Links.Remove(link);
+                foreach (var key in _zone_subscriptions.Where(kv => kv.Value.Key == link).Select(kv => kv.Key).ToList())
+                    _zone_subscriptions.Remove(key);
+            }
             Print("connection from {0} closed", link.ExtensionId);
         }
 

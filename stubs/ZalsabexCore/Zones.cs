@@ -31,6 +31,8 @@ namespace ZalsabexCore
     public class Zones
     {
         public readonly List<Zone> All;
+        /// <summary>The zone each output starts in, which it goes back to when ungrouped.</summary>
+        readonly Dictionary<string, Zone> _home;
 
         public Zones(JList zones)
         {
@@ -38,6 +40,7 @@ namespace ZalsabexCore
                 Id = z.GetString("zone_id"), Name = z.GetString("display_name"), State = z.GetString("state"),
                 Position = z.GetOptInt("seek_position") ?? 0, Queue = z.GetList("queue"), Settings = z.GetJDictionary("settings"),
                 Outputs = z.GetList("outputs").Cast<JDictionary>().ToList() }).ToList();
+            _home = All.SelectMany(z => z.Outputs.Select(o => new KeyValuePair<string, Zone>(o.GetString("output_id"), z))).ToDictionary(kv => kv.Key, kv => kv.Value);
         }
 
         public Zone Find(string zone_or_output_id)
@@ -190,7 +193,7 @@ namespace ZalsabexCore
             }
         }
 
-        /// <summary>The outputs join the zone of the first; zones left without outputs go.</summary>
+        /// <summary>The outputs join the zone of the first; zones left without outputs go, until ungrouped.</summary>
         void Group(IList<string> ids, Changes changes)
         {
             Zone target;
@@ -208,20 +211,19 @@ namespace ZalsabexCore
             changes.Changed.Add(target);
         }
 
-        /// <summary>Each output given, but for one left in place, gets a zone of its own.</summary>
+        /// <summary>Each output given goes back to the zone it started in, which comes back if it went.</summary>
         void Ungroup(IList<string> ids, Changes changes)
         {
             foreach (var id in ids)
             {
-                Zone from;
+                Zone from, home = _home[id];
                 var o = Output(id, out from);
-                if (from.Outputs.Count < 2) continue;
+                if (from == home) continue;
                 from.Outputs.Remove(o);
-                var zone = new Zone { Id = "z-" + id, Name = o.GetString("display_name"), State = "stopped", Queue = new JList(),
-                    Settings = new JDictionary { { "loop", "disabled" }, { "shuffle", false }, { "auto_radio", false } }, Outputs = new List<JDictionary> { o } };
-                All.Add(zone);
-                changes.Added.Add(zone);
+                home.Outputs.Add(o);
                 changes.Changed.Add(from);
+                if (All.Contains(home)) changes.Changed.Add(home);
+                else { All.Add(home); changes.Added.Add(home); }
             }
         }
     }

@@ -47,6 +47,8 @@ namespace Zalsabex.Api
 
 			Request("get_image", json, result =>
 			{
+				// A reply other than Success carries its name as the failure status, as in Load.
+				if (result.IsSuccess && result.Value.Name != "Success") result = new Result<Zalsabex.Moo.MooMessage>(new Status(result.Value.Name));
 				if (result.IsSuccess)
 				{
 					// Only the Count bytes starting at Offset form the image.
