@@ -62,6 +62,8 @@ namespace Tests
             mark = _f.Lines.Count;
             Crpc(1, "roonmedia:1.PreviousTrack");
             WaitEvent(1, "roonmedia:1.StateChanged", mark, e => Has(e, "Title", "Morning Light"));
+            Assert.Equal("The Harbour Lines", Crpc(1, "roonmedia:1.Artist").GetString());
+            Assert.Equal("Tidewater", Crpc(1, "roonmedia:1.Album").GetString());
             var shuffle = Crpc(1, "roonmedia:1.ShuffleState").GetInt32();
             Crpc(1, "roonmedia:1.Shuffle");
             WaitEvent(1, "roonmedia:1.StateChanged", mark, e => Has(e, "ShuffleState", (1 - shuffle).ToString()));

@@ -74,7 +74,7 @@ namespace ZalsabexCore
                     { "seek_position", z.Position }, { "length", track.GetInt("length") }, { "image_key", track.GetOptString("image_key") },
                     { "one_line", new JDictionary("line1", track.GetString("title") + " - " + track.GetString("artist")) },
                     { "two_line", new JDictionary("line1", track.GetString("title"), "line2", track.GetString("artist")) },
-                    { "three_line", new JDictionary("line1", track.GetString("title"), "line2", track.GetString("artist"), "line3", track.GetString("album")) } };
+                    { "three_line", new JDictionary("line1", track.GetString("title"), "line2", track.GetString("album"), "line3", track.GetString("artist")) } };
             return jd;
         }
 
