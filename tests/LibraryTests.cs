@@ -42,8 +42,8 @@ namespace Tests
         public void ZoneControlExtras()
         {
             var transport = PairedCore.GetService<TransportService>();
-            transport.Subscribe(r => { });
-            SystemFixture.Until(() => transport.Zones.Count == 3, "the zones");
+            Assert.True(Call(cb => transport.Subscribe(cb)).IsSuccess);
+            Assert.Equal(3, transport.Zones.Count);
             transport.Subscribe(r => { });
             Zalsabex.Api.Zone kitchen, office;
             Output patio;
@@ -139,6 +139,9 @@ namespace Tests
                 SystemFixture.Until(() => controls("com.roonlabs.sourcecontrol:1")?.ContainsKey("amp") == true, "the source control");
                 Func<string, JDictionary, MooMessage> ask = (name, body) => Wait<MooMessage>(cb => link.Request(name, body, m => cb(m)));
                 Assert.Single(ask("com.roonlabs.sourcecontrol:1/get_controls", null).ContentAsJSON().GetList("controls"));
+                amp.Status = SourceControlStatus.Deselected;
+                amp.Change();
+                SystemFixture.Until(() => controls("com.roonlabs.sourcecontrol:1")["amp"].GetString("status") == "deselected", "the first control's change");
 
                 var tuner = new Control { ControlKey = "tuner" };
                 sources.AddControl(tuner);
@@ -165,6 +168,70 @@ namespace Tests
                 Assert.Equal(new[] { "volume Absolute 30", "mute On", "standby", "switch", "switch" }, amp.Calls);
             }
             finally { extension.Dispose(); }
+
+            // a resubscribe under the same key outlives the end of the older subscription
+            var subs = new SubscriptionManager();
+            var older = new Context();
+            var newer = new Context();
+            subs.Subscribe(older, "k");
+            subs.Subscribe(newer, "k");
+            older.Drop();
+            subs.NotifyChanged(new JDictionary());
+            Assert.Equal(new[] { "Changed" }, newer.Sent);
+        }
+
+        class Context : MooRequestContext
+        {
+            public readonly List<string> Sent = new List<string>();
+            public void Continue(MooMessage msg) { Sent.Add(msg.Name); }
+            public void Complete(MooMessage msg) { Sent.Add(msg.Name); }
+            public event MooDisconnectedDelegate Disconnected;
+            public void Drop() { Disconnected(new MooDisconnectReason()); }
+        }
+
+        [Fact]
+        public void RequestsPendingWhenTheConnectionDropsFailAndAnUnknownVerbDropsIt()
+        {
+            var extension = new Extension(new ExtensionInfo { ExtensionId = "com.example.dropped", DisplayName = "d", DisplayVersion = "1", Publisher = "p", Email = "e" });
+            Core core = null;
+            int lost = 0;
+            extension.CoreFound += (e, c) => core = c;
+            extension.CoreLost += (e, c) => lost++;
+            extension.InitServices(new[] { typeof(TransportService), typeof(Zalsabex.Api.BrowseService) }, null, null);
+            try
+            {
+                extension.StartDiscovery();
+                SystemFixture.Until(() => core != null, "the core");
+                var transport = core.GetService<TransportService>();
+                var browse = core.GetService<Zalsabex.Api.BrowseService>();
+                var subscribe = new TaskCompletionSource<Result>();
+                var offset = new TaskCompletionSource<Result>();
+                var group = new TaskCompletionSource<Result>();
+                // the server answers nothing while its lock is held
+                lock (_f.Server.Lock)
+                {
+                    transport.Subscribe(r => subscribe.TrySetResult(r));
+                    browse.SetDisplayOffset(0, r => offset.TrySetResult(r));
+                    transport.GroupOutputs(new ZoneOrOutput[0], r => group.TrySetResult(r));
+                    core.Dispose();
+                }
+                foreach (var pending in new[] { subscribe, offset, group })
+                {
+                    Assert.True(pending.Task.Wait(5000));
+                    Assert.Equal("NetworkError", (string)pending.Task.Result.Status);
+                }
+                // the failed subscription is undone
+                Assert.Throws<InvalidOperationException>(() => transport.Zones);
+
+                core = null;
+                extension.StartDiscovery();
+                SystemFixture.Until(() => core != null, "the core again");
+                Link link;
+                lock (_f.Server.Lock) link = _f.Server.Links.Last(l => l.ExtensionId == "com.example.dropped");
+                link.Send(new MooMessage { Verb = "NOTIFY", Name = "com.example:1/x", RequestId = "1" });
+                SystemFixture.Until(() => lost == 2, "the connection to drop");
+            }
+            finally { extension.Dispose(); }
         }
 
         [Fact]
@@ -172,7 +239,7 @@ namespace Tests
         {
             var images = PairedCore.GetService<ImageService>();
             Assert.Equal("http://127.0.0.2:9111/api/image/img-outside?scale=fit&width=100", images.GetImageUrl("img-outside", ScaleType.Fit, 100, null, ImageFormat.Unspecified));
-            var image = Wait<Result<Crestron.SimplSharp.CrestronIO.Stream>>(cb => images.GetImage("img-outside", ScaleType.None, null, null, ImageFormat.Png, r => cb(r)));
+            var image = Wait<Result<Crestron.SimplSharp.CrestronIO.Stream>>(cb => images.GetImage("img-outside", ScaleType.Fit, 100, 100, ImageFormat.Png, r => cb(r)));
             var bytes = new MemoryStream();
             image.Value.CopyTo(bytes);
             Assert.Equal(CoreServer.BlankPng, bytes.ToArray());
@@ -184,11 +251,31 @@ namespace Tests
         [Fact]
         public void BridgeRelaysAClientsRequestsToThePairedServer()
         {
+            BridgeClient.ServerAddress = "127.0.0.1";
+            // nothing listens on 9001 yet: the connect fails and conn_cb never runs
+            bool connected = false;
+            new BridgeClient("refused").Init(() => connected = true);
+            System.Threading.Thread.Sleep(500);
+            Assert.False(connected);
+            // a peer that drops the connection: the pending requests fail with NetworkError
+            var peer = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 9001);
+            peer.Start();
+            var dropped = new BridgeClient("dropped");
+            Wait<bool>(cb => dropped.Init(() => cb(true)));
+            var group = new TaskCompletionSource<Result>();
+            var convenience = new TaskCompletionSource<Result<ConvenienceSwitchResult>>();
+            dropped.GroupOutputs(new ZoneOrOutput[0], r => group.TrySetResult(r));
+            dropped._ConvenienceSwitch("o-kitchen", null, r => convenience.TrySetResult(r));
+            peer.AcceptSocket().Close();
+            peer.Stop();
+            Assert.True(group.Task.Wait(5000) && convenience.Task.Wait(5000));
+            Assert.Equal("NetworkError", (string)group.Task.Result.Status);
+            Assert.Equal("NetworkError", (string)convenience.Task.Result.Status);
+
             var server = new BridgeServer();
             server.SetApiCore(PairedCore);
             var registered = new List<string>();
             server.RegisterEvent += (cx, m) => { registered.Add(m.Name); cx.Complete(new MooMessage { Name = "Registered" }); };
-            BridgeClient.ServerAddress = "127.0.0.1";
             var client = new BridgeClient("test");
             Wait<bool>(cb => client.Init(() => cb(true)));
 
@@ -221,6 +308,11 @@ namespace Tests
 
             Assert.Equal("Registered", Wait<Result<MooMessage>>(cb => client.Request("com.roonlabs.crestronbridge:1/register", null, r => cb(r))).Value.Name);
             Assert.Equal(new[] { "com.roonlabs.crestronbridge:1/register" }, registered);
+
+            // a second client is served too
+            var second = new BridgeClient("second");
+            Wait<bool>(cb => second.Init(() => cb(true)));
+            Assert.Equal("Registered", Wait<Result<MooMessage>>(cb => second.Request("com.roonlabs.crestronbridge:1/register", null, r => cb(r))).Value.Name);
         }
     }
 }

@@ -12,7 +12,8 @@ namespace Tests
     /// <summary>
     /// The running system, shared by every test that needs it (the module maps, the SOOD singleton
     /// and UDP 9003 are process-wide): the stand-in server in-process, and the start's control
-    /// system with four device modules (three get an output), made ready as a user would.
+    /// system with four device modules (three get an output), made ready as at program start: the
+    /// device modules first, then the system module.
     /// </summary>
     public class SystemFixture : IDisposable
     {
@@ -39,8 +40,8 @@ namespace Tests
                 var eq = line.IndexOf(" = ");
                 Values[line.Substring(0, eq)] = line.Substring(eq + 3);
             };
-            System.Input("system READY 1");
             for (int i = 1; i <= 4; i++) System.Input(i + " READY 1");
+            System.Input("system READY 1");
             for (int i = 1; i <= 3; i++) WaitFor(i + " ISAVAILABLE_FB", "1");
         }
 

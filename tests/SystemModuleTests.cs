@@ -113,13 +113,18 @@ namespace Tests
             reply["service_id"] = Discovery.ServiceId.ToString();
             discovery.ev_messagerecieved(Crestron.SimplSharp.IPAddress.Parse("127.0.0.2"), reply, null);
             Assert.Single(found);
+            // a search ends: DiscoveryFinished follows some seconds after the query
+            var finished = new TaskCompletionSource<bool>();
+            discovery.DiscoveryFinished += () => finished.TrySetResult(true);
+            discovery.Refresh();
+            Assert.True(finished.Task.Wait(10000));
         }
 
         [ConsumesService("com.example.missing:1")]
         class MissingService : ServiceConsumerBase { public MissingService(Core core, string id) : base(core, id) { } }
 
         [Fact]
-        public void RegisterAnsweredNotCompatibleDropsThatServer()
+        public void AnIncompatibleOrUnreachableServerIsDropped()
         {
             int links;
             lock (_f.Server.Lock) links = _f.Server.Links.Count;
@@ -135,6 +140,15 @@ namespace Tests
                 Assert.False(found);
             }
             finally { extension.Dispose(); }
+
+            // a server that refuses the TCP connection: ConnectionFailed, and no register is sent
+            DiscoveryData closed;
+            DiscoveryData.TryParse(Crestron.SimplSharp.IPAddress.Parse("127.0.0.1"), new Dictionary<string, string> { { "unique_id", "closed-core" }, { "tcp_port", "1" }, { "http_port", "2" } }, out closed);
+            var failed = new TaskCompletionSource<bool>();
+            var core = new Core(extension, closed);
+            core.ConnectionFailed += c => failed.TrySetResult(true);
+            core.Connect(r => { });
+            Assert.True(failed.Task.Wait(5000));
         }
 
         [Fact]
@@ -158,6 +172,9 @@ namespace Tests
             try
             {
                 var packet = SOODUtils.Build(SOODUtils.TYPE_QUERY, new Dictionary<string, string> { { "_tid", Guid.NewGuid().ToString() }, { "probe", "x" }, { "null", null }, { "empty", "" } });
+                // an empty datagram ends a read with no bytes; discovery opens its sockets again
+                using (var udp = new UdpClient()) udp.Send(new byte[0], 0, "127.0.0.1", 9003);
+                System.Threading.Thread.Sleep(300);
                 using (var udp = new UdpClient()) udp.Send(packet, packet.Length, "127.0.0.1", 9003);
                 Assert.True(got.Task.Wait(5000));
                 Assert.Equal(new Dictionary<string, string> { { "probe", "x" }, { "null", null }, { "empty", "" } }, got.Task.Result);

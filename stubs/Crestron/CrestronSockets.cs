@@ -144,6 +144,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         readonly System.Net.IPEndPoint _endpoint;
         readonly int _bufferSize;
         readonly Dictionary<uint, Socket> _clients = new Dictionary<uint, Socket>();
+        readonly Dictionary<uint, byte[]> _buffers = new Dictionary<uint, byte[]>();
         Socket _listener;
         uint _nextIndex = 1;
 
@@ -154,8 +155,8 @@ namespace Crestron.SimplSharp.CrestronSockets
             _bufferSize = bufferSize;
         }
 
-        /// <summary>Set to the buffer of the client whose data is being handed to a receive callback.</summary>
-        public byte[] IncomingDataBuffer { get; private set; }
+        /// <summary>The buffer that each receive of this client fills; it outlives a disconnect.</summary>
+        public byte[] GetIncomingDataBufferForSpecificClient(uint clientIndex) { lock (_clients) return _buffers[clientIndex]; }
         public int NumberOfClientsConnected { get { lock (_clients) return _clients.Count; } }
 
         /// <summary>Listens on first use, then accepts one client and calls back with its index.</summary>
@@ -171,7 +172,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             {
                 var socket = await _listener.AcceptAsync();
                 uint index;
-                lock (_clients) { index = _nextIndex++; _clients[index] = socket; }
+                lock (_clients) { index = _nextIndex++; _clients[index] = socket; _buffers[index] = new byte[_bufferSize]; }
                 Runtime.Run(() => callback(this, index));
             });
             return SocketErrorCodes.SOCKET_OPERATION_PENDING;
@@ -186,11 +187,9 @@ namespace Crestron.SimplSharp.CrestronSockets
         {
             var socket = Client(clientIndex);
             if (socket == null) return SocketErrorCodes.SOCKET_INVALID_CLIENT_INDEX;
-            var buffer = new byte[_bufferSize];
-            Sockets.Receive(socket, buffer, n =>
+            Sockets.Receive(socket, GetIncomingDataBufferForSpecificClient(clientIndex), n =>
             {
                 if (n == 0) Disconnect(clientIndex);
-                IncomingDataBuffer = buffer;
                 callback(this, clientIndex, n);
             });
             return SocketErrorCodes.SOCKET_OPERATION_PENDING;

@@ -291,6 +291,12 @@ namespace ZalsabexCore
                 link.Reply(req, MooVerb.Complete, "NotFound", null);
                 return;
             }
+            var scale = body.GetOptString("scale");
+            if (scale != null && scale != "fit" && scale != "fill" && scale != "stretch")
+            {
+                link.Reply(req, MooVerb.Complete, "InvalidRequest", null);
+                return;
+            }
             var reply = new MooMessage { Name = "Success", ContentType = "image/png" };
             reply.Content.Set(BlankPng);
             link.Complete(req, reply);

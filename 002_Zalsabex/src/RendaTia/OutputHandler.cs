@@ -97,9 +97,13 @@ namespace RendaTia
 
             WriteDebug("constructor 13, name: {0}, conn null? {1}, mplayer null? {2}, output null? {3}", name, _connection == null, _mediaplayer == null, _output == null);
 
-            // trigger zone changed handler
+            // watch the output and its zone, as ReplaceOutput does, then trigger zone changed handler
             if (_output != null)
+            {
+                _output.PropertyChanged += ev_zone_changed;
+                if (_output.Zone != null) _output.Zone.PropertyChanged += ev_zone_changed;
                 ev_zone_changed(null, null);
+            }
         }
 
         /// <summary>

@@ -72,10 +72,11 @@ namespace RendaTia
             Crestron.SimplSharp.CrestronConsole.PrintLine ("Rendatia initializing");
             _ev = new Crestron.SimplSharp.CEvent (false, false);
             CrestronLogger.Initialize (1, false, LoggerModeEnum.RM);
-            // Extension setup runs only when the ready input is 1; any other value is ignored.
+            // Extension setup runs on the first 1 of the ready input; any other value, and a later
+            // 1, is ignored, so one extension runs per module.
             Ready_Read += (int x) => {
                 Debug.WriteTrace("ready_read, val {0}", x);
-                if (x == 1) init ();
+                if (x == 1 && _ext == null) init ();
             };
             EnableDebugMode_Read += (int x) => {
                 CrestronConsole.PrintLine("debug enable 1, x: {0}, enable: {1}", x, Debug.Enable);
@@ -129,6 +130,8 @@ namespace RendaTia
             // Starts empty and is filled in with the core's host and port on pairing; it is passed
             // to every device module on refresh.
             _dev_settings.AddValue ("http_ip_port", "");
+            // Device modules that registered before the ready input get their names sent now.
+            if (_devmod_from_id.Count > 0) _settings.UpdateNames (_devmod_from_id);
 
             extension.CorePaired += (ext, core) => {
                 Debug.WriteTrace("core paired: {0}", core.UniqueId);
@@ -224,9 +227,8 @@ namespace RendaTia
 					_devmod_from_id [i] = _devmod_from_name [_names [i]];
 				}
 
-	            // Needs init to have created _settings first; if the last module registers before
-	            // then, this throws.
-	            _settings.UpdateNames (_devmod_from_id);
+	            // Before init has created _settings, init sends the names instead.
+	            if (_settings != null) _settings.UpdateNames (_devmod_from_id);
 			}
         }
 

@@ -165,6 +165,7 @@ namespace RendaTia
         public void ZalsabexDisconnect()
         {
             if (_output != null) _output.PropertyChanged -= ev_zone_changed;
+            if (_output != null && _output.Zone != null) _output.Zone.PropertyChanged -= ev_zone_changed;
             _output = null;
             foreach (var menu in _menus)
             {
@@ -195,8 +196,8 @@ namespace RendaTia
         /// <summary>
         /// Rebuilds the whole reported state from the current output and zone, compares each value
         /// with what was last reported, and raises a single StateChanged that carries only the
-        /// values that differ. With no output, the defaults below are reported: no actions, stopped
-        /// and idle, blank text and the no-image art.
+        /// values that differ. With no output or no zone, the defaults below are reported: no
+        /// actions, stopped and idle, blank text and the no-image art.
         /// </summary>
         private void debounced_ev_zone_changed()
         {
@@ -216,7 +217,7 @@ namespace RendaTia
             int shuffle = 0;
             int repeat = 0;
 
-            if (_output != null)
+            if (_output != null && _output.Zone != null)
             {
                 if (_output.Zone.NowPlaying != null)
                 {
@@ -231,7 +232,6 @@ namespace RendaTia
                     elapsed = _output.Zone.NowPlaying.SeekPosition ?? 0;
                     len = _output.Zone.NowPlaying.Length ?? 0;
 
-                    actions.Add("GetMenu");
                     if (_output.Zone.IsPlayAllowed) actions.Add("Play");
                     if (_output.Zone.IsPauseAllowed) actions.Add("Pause");
                     if (!(_output.Zone.IsPauseAllowed || _output.Zone.IsPlayAllowed)) actions.Add("Pause");
@@ -292,8 +292,8 @@ namespace RendaTia
                     if (_output.Zone.Settings.Shuffle == ms) shuffle = 1;
                 }
 
-                // Whenever an output exists, menus, shuffle and repeat are offered, even if
-                // nothing is playing.
+                // Whenever an output with a zone exists, menus, shuffle and repeat are offered,
+                // even if nothing is playing.
                 actions.Add("GetMenu");
                 actions.Add("Shuffle");
                 actions.Add("Repeat");
@@ -513,7 +513,7 @@ namespace RendaTia
         [CrpcMember] public bool Shuffle()
         {
             WriteTrace("Shuffle, {0}", _output == null);
-            if (_output == null) return false;
+            if (_output == null || _output.Zone == null || _output.Zone.Settings == null) return false;
             // Toggles relative to the last known shuffle setting of the zone.
             _output.ChangeSettings(!_output.Zone.Settings.Shuffle, null, null, x => { });
             return true;
@@ -662,7 +662,7 @@ namespace RendaTia
             if (!_menus.ContainsKey(uuid))
             {
                 WriteTrace("Created menu {0}", menuname);
-                var new_menu = new ZalsabexMenu(_output.ZoneId, uuid);
+                var new_menu = new ZalsabexMenu(_output?.ZoneId, uuid);
                 _menus[uuid] = new_menu;
 
                 WriteTrace("after menu created, menuname: {0}", menuname);

@@ -109,8 +109,10 @@ namespace RendaTia
         _current = null;
         _current_items = null;
       }
-      // Only the state event is raised. With the list cleared, no ListChanged follows.
+      // The state event is raised; with the list cleared, no ListChanged follows. A browse still
+      // in flight is now stale and will not clear busy, so it is cleared here.
       OnChanged(false);
+      SetNotBusy();
     }
 
     public void ZalsabexReconnect()
@@ -141,14 +143,16 @@ namespace RendaTia
 
       // Each new request gets the next generation number. A browse result whose number is no
       // longer current is dropped, so only the latest request can change the list.
-      var load_seq = ++_load_seq;
+      int load_seq;
       lock (_lock)
       {
+        load_seq = ++_load_seq;
         // An item with a prompt and no answer yet only opens the text prompt and remembers the
         // item. StatusMsgResponseMenu calls back here with the typed text. Busy is not raised for
-        // this path.
+        // this path, and a browse it makes stale would leave busy set, so it is cleared.
         if (item != null && item.InputPrompt != null && input_text == null)
         {
+          SetNotBusy();
           _prompt_item = item;
           ShowInput(item.InputPrompt.Prompt, item.InputPrompt.Value, item.InputPrompt.Action);
           return;
@@ -190,8 +194,8 @@ namespace RendaTia
 
           lock (_lock)
           {
-            // A stale result returns without clearing busy. The newer request clears it when its
-            // own result arrives.
+            // A stale result returns without clearing busy. The newer request, prompt or disconnect
+            // clears it.
             if (_load_seq != load_seq)
               return;
 
@@ -209,10 +213,9 @@ namespace RendaTia
                 break;
 
               case Zalsabex.Api.BrowseAction.List:
-                // The item cache is rebuilt only when the depth changes. A new list at the same
-                // level keeps the items already loaded by GetData.
-                if (_current == null || _current.Level != browseres.List.Level)
-                  _current_items = new Dictionary<int, Zalsabex.Api.BrowseItem>();
+                // Every new list starts an empty item cache, even at the same level, so no row
+                // selects an item of the previous list; GetData fills it again.
+                _current_items = new Dictionary<int, Zalsabex.Api.BrowseItem>();
                 _current = browseres.List;
                 OnChanged(true);
                 break;
@@ -508,16 +511,20 @@ namespace RendaTia
           ev.Set();
         });
         ev.Wait();
+        ev.Close();
         WriteTrace("GetData after load");
         if (loadres.IsFailure)
+        {
+          SetNotBusy();
           return new MenuItem[] { };
+        }
         var res = new MenuItem[loadres.Value.Items.Count];
         for (int i = 0; i < loadres.Value.Items.Count; i++)
         {
           var li = loadres.Value.Items[i];
           // Items are stored under the service offset plus position, which are the keys Select
           // looks up after its 1-based to 0-based shift.
-          _current_items[loadres.Value.Offset + i] = li;
+          lock (_lock) _current_items[loadres.Value.Offset + i] = li;
           var rr = new MenuItem()
           {
             L1 = li.Title ?? "",

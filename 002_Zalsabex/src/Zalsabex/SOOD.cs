@@ -93,7 +93,7 @@ namespace Zalsabex
 
 			Action ResponseScanComplete = () => {
 				responses++;
-				if(responses == 3) { // Current implementation is total junk, realistically can't scan all exhaustively
+				if(responses == 1) { // SendMulticast calls this once; realistically can't scan all exhaustively
 					AddTimer(5000, () => {
 						lock(_lock) { try { _responses.Remove(transactionid); } catch {} }
 						if(done_scanning_callback != null) done_scanning_callback();
@@ -222,6 +222,7 @@ namespace Zalsabex
 						if(DiscoveryTrace) Debug.WriteLine("[SOOD] InitSocket 1, type: {0}", type);
 						short adptr = CrestronEthernetHelper.GetAdapterdIdForSpecifiedAdapterType(type);
 						string ipaddress = CrestronEthernetHelper.GetEthernetParameter(CrestronEthernetHelper.ETHERNET_PARAMETER_TO_GET.GET_CURRENT_IP_ADDRESS, adptr);
+						if(_interfaces.ContainsKey(ipaddress)) continue;
 						var iface = new Interface
 						{
 							ipaddress = ipaddress,
@@ -278,6 +279,9 @@ namespace Zalsabex
 			if (bsz == 0) {
 				lock(_lock) {
 					_ShutdownInterface(iface);
+					// Only this interface is opened again; InitSocket skips the ones still open.
+					_interfaces.Remove(iface.ipaddress);
+					_inited_once = false;
 					try { InitSocket(); } catch {}
 				}
 			} else {
@@ -372,6 +376,15 @@ namespace Zalsabex
 				try { iface.recv_server.DisableUDPServer(); } catch {}
 				try { iface.recv_server.Dispose(); } catch {}
 				iface.recv_server = null;
+			}
+			if(iface.send_reader != null) {
+				try { iface.send_reader.Dispose(); } catch {}
+				iface.send_reader = null;
+			}
+			if(iface.send_server != null) {
+				try { iface.send_server.DisableUDPServer(); } catch {}
+				try { iface.send_server.Dispose(); } catch {}
+				iface.send_server = null;
 			}
 		}
 

@@ -39,7 +39,7 @@ namespace Zalsabex
 
 		public override int GetHashCode()
 		{
-			return ((object)_str).GetHashCode();
+			return _str == null ? 0 : _str.GetHashCode();
 		}
 
 		/// <summary>

@@ -66,8 +66,9 @@ namespace Zalsabex.Api
 		}
 
 		/// <summary>
-		/// cb_result runs only for a Registered, NotCompatible or Unregistered reply. A null reply
-		/// raises Disconnected without calling it, and any other reply name calls nothing.
+		/// cb_result runs only for a Registered, NotCompatible or Unregistered reply. A failed
+		/// connect raises ConnectionFailed and a null reply raises Disconnected, without calling
+		/// it, and any other reply name calls nothing.
 		/// </summary>
 		internal void Connect(ResultCallback cb_result)
 		{
@@ -82,6 +83,12 @@ namespace Zalsabex.Api
 			try { tcpClient.Nagle = false; }
 			catch { }
 			tcpClient.ConnectToServerAsync((o) => {
+				// A connect that failed raises ConnectionFailed and sends nothing.
+				if (o.ClientStatus != Crestron.SimplSharp.CrestronSockets.SocketStatus.SOCKET_STATUS_CONNECTED)
+				{
+					OnConnectionFailed();
+					return;
+				}
 				var conn = new MooConnection(new MooSocketTransport(new ClientSocket(tcpClient)));
 				// The handler is attached and _connection set before Start, so a disconnect after
 				// starting reaches Disconnected.

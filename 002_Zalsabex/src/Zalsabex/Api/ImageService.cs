@@ -38,8 +38,9 @@ namespace Zalsabex.Api
 		{
 			var json = new JDictionary();
 			json.AddValue("image_key", image_key);
-			// Unset options are sent as null values rather than left out.
-			json.AddValue("scale", scale != ScaleType.None ? scale.ToString() : null);
+			// Unset options are sent as null values rather than left out. Scale is the lowercased
+			// name, as in GetImageUrl.
+			json.AddValue("scale", scale != ScaleType.None ? scale.ToString().ToLower() : null);
 			json.AddValue("width", width);
 			json.AddValue("height", height);
 			json.AddValue("format", format != ImageFormat.Unspecified ? format.ToString() : null);
@@ -78,7 +79,7 @@ namespace Zalsabex.Api
 
 		public void SetDisplayOffset(int display_offset, int? level, ResultCallback cb_result)
 		{
-			Request("set_display_offset", new JDictionary("display_offset", display_offset, "level", level), result => cb_result(new Status(result.Value.Name)));
+			Request("set_display_offset", new JDictionary("display_offset", display_offset, "level", level), result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
 		}
 
 		public void Browse(BrowseParams ps, ResultCallback<BrowseResult> cb_result)

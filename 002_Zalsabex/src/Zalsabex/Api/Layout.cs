@@ -118,7 +118,7 @@ namespace Zalsabex.Api {
         public override JDictionary ToJson() {
             var result = base.ToJson();
             JList values = new JList(Items.Select(x => x.ToJson()));
-            result.Add("values", values);
+            result.Add("items", values);
             // Written even when null, unlike the optional limits on other fields; the key is
             // spelled "collapsable".
             result.Add("collapsable", IsCollapsible);

@@ -22,8 +22,9 @@ namespace Zalsabex.Api
         public SourceControlService(params ISourceControl[] controls)
         {
             // ToDictionary throws on duplicate ControlKey values, unlike AddControls, which skips
-            // them; controls given here get no Changed handler.
+            // them; each control given here gets the Changed handler, as in AddControls.
             _controls = controls.ToDictionary(x=>x.ControlKey, y=>y);
+            foreach (var sc in controls) sc.Changed += ev_changed;
         }
 
         public void ProcessRequest(Core core, MooRequestContext rcx, string ssc, string reqname, JDictionary req)
@@ -52,7 +53,7 @@ namespace Zalsabex.Api
                 }
                 case "standby":
                 {
-                    // An unknown control_key sends no reply, leaving the request open.
+                    // An unknown control_key answers InvalidKey.
                     if(_controls.TryGetValue(req.GetString("control_key"), out control))
                     {
                         // NotSupported
@@ -71,6 +72,7 @@ namespace Zalsabex.Api
                                 Utils.Complete(rcx, result.Status.ToString());
                         });
                     }
+                    else Utils.Complete(rcx, "InvalidKey");
                     break;
                 }
                 case "convenience_switch":
@@ -93,6 +95,7 @@ namespace Zalsabex.Api
                             }
                         });
                     }
+                    else Utils.Complete(rcx, "InvalidKey");
                     break;
                 }
                 default:
@@ -161,8 +164,8 @@ namespace Zalsabex.Api
                 if(!_controls.ContainsKey(sc.ControlKey))
                     continue;
                 
+                _controls[sc.ControlKey].Changed -= ev_changed;
                 _controls.Remove(sc.ControlKey);
-                sc.Changed -= ev_changed;
                 remove.Add(sc.ControlKey);
             }
             

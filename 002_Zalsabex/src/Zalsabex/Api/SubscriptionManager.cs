@@ -16,13 +16,15 @@ namespace Zalsabex.Api
 				// notifications.
 				_subs[subscription_key] = rcx;
 
-				// Removes by key on disconnect, which also drops a newer subscription registered
-				// under the same key.
+				// Removes on disconnect only while the key still holds this context, so a newer
+				// subscription under the same key stays.
 				rcx.Disconnected += a =>
 				{
 					lock (_lock)
 					{
-						_subs.Remove(subscription_key);
+						MooRequestContext current;
+						if (_subs.TryGetValue(subscription_key, out current) && current == rcx)
+							_subs.Remove(subscription_key);
 					}
 				};
 			}

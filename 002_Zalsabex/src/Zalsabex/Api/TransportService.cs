@@ -35,7 +35,8 @@ namespace Zalsabex.Api
     public void Subscribe(ResultCallback cb_result)
     {
       // Subscriptions are reference counted: only the first caller opens the server subscription,
-      // and later callers share it until a matching number of Unsubscribe calls.
+      // and later callers share it until a matching number of Unsubscribe calls. Only the first
+      // caller's cb_result runs, once the zones are in or the subscription failed.
       if (++_subscribe_depth == 1)
       {
         // A fresh key per subscription, so the unsubscribe request names exactly this
@@ -49,7 +50,12 @@ namespace Zalsabex.Api
             first_result =>
             {
               if (first_result.IsFailure)
+              {
                 Debug.WriteTrace("subscribe not fail transportservice");
+                // Undone, so a later Subscribe asks the server again.
+                _subscribe_depth--;
+                cb_result(new Result(first_result));
+              }
               else
               {
                 MooMessage msg = first_result.Value;
@@ -61,6 +67,7 @@ namespace Zalsabex.Api
                   // we got current state, so we can initialize here
                   _zones.AddRange(dict.GetListOrEmpty("zones").Select(jd => { return new Zone(this, jd as JDictionary); }));
                   UpdateOutputs();
+                  cb_result(Status.Success);
                 }
                 else {
                   // core is broken
@@ -234,7 +241,7 @@ namespace Zalsabex.Api
       Request(
         "group_outputs",
         new JDictionary { { "output_ids", new JList(from x in ids select (object)x) } },
-        result => cb_result(new Status(result.Value.Name))
+        result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status)
       );
     }
 
@@ -245,23 +252,23 @@ namespace Zalsabex.Api
       Request(
         "ungroup_outputs",
         new JDictionary { { "output_ids", new JList(from x in ids select (object)x) } },
-        result => cb_result(new Status(result.Value.Name))
+        result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status)
       );
     }
 
     internal void _Mute(string id, ResultCallback cb_result)
     {
-      Request("mute", new JDictionary("how", "mute", "output_id", id), result => cb_result(new Status(result.Value.Name)));
+      Request("mute", new JDictionary("how", "mute", "output_id", id), result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
     }
 
     internal void _Unmute(string id, ResultCallback cb_result)
     {
-      Request("mute", new JDictionary("how", "unmute", "output_id", id), result => cb_result(new Status(result.Value.Name)));
+      Request("mute", new JDictionary("how", "unmute", "output_id", id), result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
     }
 
     internal void _ToggleMute(string id, ResultCallback cb_result)
     {
-      Request("mute", new JDictionary("how", "toggle", "output_id", id), result => cb_result(new Status(result.Value.Name)));
+      Request("mute", new JDictionary("how", "toggle", "output_id", id), result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
     }
 
     internal void _ChangeVolume(string id, ChangeVolumeMode how, double volume, ResultCallback cb_result)
@@ -285,7 +292,7 @@ namespace Zalsabex.Api
       // or relative_step it is an offset.
       dict.AddValue("value", volume);
 
-      Request("change_volume", dict, result => cb_result(new Status(result.Value.Name)));
+      Request("change_volume", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
     }
 
     internal void _ChangeSettings(string id, bool? shuffle, bool? auto_radio, LoopType? loop, ResultCallback cb_result)
@@ -307,7 +314,7 @@ namespace Zalsabex.Api
         dict.AddValue("loop", _get_loop_name((LoopType) loop));
       }
 
-      Request("change_settings", dict, result => cb_result(new Status(result.Value.Name)));
+      Request("change_settings", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
     }
 
     string _get_loop_name(LoopType loop)
@@ -336,7 +343,7 @@ namespace Zalsabex.Api
       dict.AddValue("how", how.ToString().ToLower());
       dict.AddValue("seconds", seconds);
 
-      Request("seek", dict, result => cb_result(new Status(result.Value.Name)));
+      Request("seek", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
     }
 
     internal void _Control(string id, ControlType control, ResultCallback cb_result)
@@ -349,7 +356,7 @@ namespace Zalsabex.Api
       dict.AddValue("control", control.ToString().ToLower());
       System.Console.WriteLine("TransportService, Control, dict.encode: {0}", JSON.JsonEncode(dict));
 
-      Request("control", dict, result => cb_result(new Status(result.Value.Name)));
+      Request("control", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
     }
 
     internal void _Transfer(string fromid, string toid, ResultCallback cb_result)
@@ -359,7 +366,7 @@ namespace Zalsabex.Api
       dict.AddValue("from_zone_or_output_id", fromid);
       dict.AddValue("to_zone_or_output_id", toid);
 
-      Request("transfer_zone", dict, result => cb_result(new Status(result.Value.Name)));
+      Request("transfer_zone", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
     }
 
     internal void _ToggleStandby(string output_id, string control_key, ResultCallback cb_result)
@@ -370,7 +377,7 @@ namespace Zalsabex.Api
       // control_key is left out entirely when null, rather than being sent as a null value.
       dict.AddValueIf(control_key != null, "control_key", control_key);
 
-      Request("toggle_standby", dict, result => cb_result(new Status(result.Value.Name)));
+      Request("toggle_standby", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
     }
 
     internal void _Standby(string output_id, string control_key, ResultCallback cb_result)
@@ -380,7 +387,7 @@ namespace Zalsabex.Api
       dict.AddValue("output_id", output_id);
       dict.AddValueIf(control_key != null, "control_key", control_key);
 
-      Request("standby", dict, result => cb_result(new Status(result.Value.Name)));
+      Request("standby", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
     }
 
     internal void _ConvenienceSwitch(string output_id, string control_key, ResultCallback<ConvenienceSwitchResult> cb_result)
@@ -391,6 +398,7 @@ namespace Zalsabex.Api
       dict.AddValueIf(control_key != null, "control_key", control_key);
 
       Request("convenience_switch", dict, result => {
+        if (result.IsFailure) { cb_result(result.Status); return; }
         var msg = result.Value;
         var dict2 = msg.ContentAsJSON();
         // Anything other than Success or Failed is reported as an unexpected error. Only Failed

@@ -147,7 +147,7 @@ namespace Zalsabex.Api
 
 		/// <summary>
 		/// Controls are matched by ControlKey, so any object with that key removes the registered
-		/// one; its handler is detached so it no longer notifies.
+		/// one; the registered one's handler is detached so it no longer notifies.
 		/// </summary>
 		public void RemoveControls(IEnumerable<IVolumeControl> list)
 		{
@@ -155,8 +155,8 @@ namespace Zalsabex.Api
 
 			foreach(var vc in list) {
 				if(_controls.ContainsKey(vc.ControlKey)) {
+					_controls[vc.ControlKey].Changed -= ev_changed;
 					_controls.Remove(vc.ControlKey);
-					vc.Changed -= ev_changed;
 					l.Add(vc.ControlKey);
 				}
 			}

@@ -84,32 +84,41 @@ namespace Zalsabex.Moo
                     return;
                 }
                 
-                switch(msg.Verb)
+                // A failure while handling a message, such as an unknown verb or a handler that
+                // throws, ends the connection, so pending requests and listeners are told.
+                try
                 {
-                    case "REQUEST":
+                    switch(msg.Verb)
                     {
-                        var cx = new RequestContext(this, msg.RequestId);
-                        // Add throws if this context is already present.
-                        _cxs.Add(cx, "");
-                        OnRequestReceived(cx, msg);
-                        break;
+                        case "REQUEST":
+                        {
+                            var cx = new RequestContext(this, msg.RequestId);
+                            // Add throws if this context is already present.
+                            lock(_lock) _cxs.Add(cx, "");
+                            OnRequestReceived(cx, msg);
+                            break;
+                        }
+                        case "CONTINUE":
+                        {
+                            HandleResponse(msg, false);
+                            break;
+                        }
+                        case "COMPLETE":
+                        {
+                            HandleResponse(msg, true);
+                            break;
+                        }
+                        default:
+                        {
+                            // An unknown verb throws, and the catch below ends the connection.
+                            throw new MooProtocolViolationException("invalid verb: '" + msg.Verb + "'");
+                        }
                     }
-                    case "CONTINUE":
-                    {
-                        HandleResponse(msg, false);
-                        break;
-                    }
-                    case "COMPLETE":
-                    {
-                        HandleResponse(msg, true);
-                        break;
-                    }
-                    default:
-                    {
-                        // An unknown verb throws out of the receive callback, so the read loop
-                        // stops without OnDisconnected.
-                        throw new MooProtocolViolationException("invalid verb: '" + msg.Verb + "'");
-                    }
+                }
+                catch(Exception e)
+                {
+                    OnDisconnected(new MooDisconnectReason { Exception = e });
+                    return;
                 }
                 
                 _ReadLoop();

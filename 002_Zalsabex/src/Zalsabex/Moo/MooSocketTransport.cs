@@ -65,20 +65,23 @@ namespace Zalsabex.Moo
         {
             try
             {
-                // The callback may run on a socket thread; any exception from it is reported
-                // through cb_result as a NetworkError rather than thrown.
+                // The callback may run on a socket thread; an exception before cb_result is reported
+                // through cb_result as a NetworkError rather than thrown, and one from cb_result
+                // itself is only logged, so the read completes once.
                 var err = _socket.ReceiveDataAsync((buf, count) => {
+                    bool completed = false;
                     try
                     {
                         // The received array becomes the read buffer, so _readoff and _readcount
                         // must be reset against it before parsing.
                         _readbuf = buf;
+                        completed = true;
                         cb_result(count);
                     }
                     catch(Exception ex)
                     {
                         Debug.WriteLine("[moo] _read inner exception: {0}", ex.ToString());
-                        cb_result(new Result<int>(Status.NetworkError, ex.ToString()));
+                        if(!completed) cb_result(new Result<int>(Status.NetworkError, ex.ToString()));
                     }
                 });
                 
@@ -117,8 +120,11 @@ namespace Zalsabex.Moo
                     // feed more data to the parser
                     int    decoded;
                     MooMessage msg;
+                    bool   result;
                     
-                    var result = _parser.Feed(_readbuf, _readoff, _readcount, out decoded, out msg);
+                    // Bytes the parser refuses fail this receive, once, as a failed read does.
+                    try { result = _parser.Feed(_readbuf, _readoff, _readcount, out decoded, out msg); }
+                    catch(Exception ex) { cb_result(new Result<MooMessage>(Status.NetworkError, ex.ToString())); return; }
                     // Decoded bytes are consumed even when no message is complete yet, so the
                     // parser must keep its partial state between Feed calls.
                     _readoff  += decoded;

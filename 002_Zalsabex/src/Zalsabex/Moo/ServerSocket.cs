@@ -26,9 +26,9 @@ namespace Zalsabex.Moo
             {
                 Debug.WriteTrace("server socket, receive data callback");
                 byte[] buf = new byte[count];
-                // The data is copied from the server's shared incoming buffer to a fresh array
-                // sized to the byte count.
-                Buffer.BlockCopy(server.IncomingDataBuffer, 0, buf, 0, count);
+                // The data is copied from this client's incoming buffer to a fresh array sized to
+                // the byte count.
+                Buffer.BlockCopy(server.GetIncomingDataBufferForSpecificClient(client_index), 0, buf, 0, count);
                 pFunctionCallback(buf, count);
             });
         }

@@ -29,7 +29,8 @@ namespace Zalsabex.Api.BridgeHiding
 
 		/// <summary>
 		/// Connects asynchronously and returns at once. Request and Subscribe use _connection,
-		/// which is set only inside the connect callback, so call them only after conn_cb has run.
+		/// which is set only inside the connect callback, so call them only after conn_cb has run;
+		/// it runs only once connected.
 		/// </summary>
 		public void Init(Action conn_cb)
 		{
@@ -42,6 +43,8 @@ namespace Zalsabex.Api.BridgeHiding
 			client.ConnectToServerAsync(client2 =>
 			{
 				Debug.WriteTrace("bridge client constructor, client connnect cb 1, status: {0}, address: {1}",client2.ClientStatus,client2.AddressClientConnectedTo);
+				// A failed connect builds no connection, and conn_cb does not run.
+				if (client2.ClientStatus != Crestron.SimplSharp.CrestronSockets.SocketStatus.SOCKET_STATUS_CONNECTED) return;
 				_connection = new MooConnection(new MooSocketTransport(new ClientSocket(client2)));
 				// The connection is started before conn_cb runs, so the callback can send requests
 				// straight away.
@@ -61,9 +64,9 @@ namespace Zalsabex.Api.BridgeHiding
 			Request("com.roonlabs.transport:1/group_outputs", new JDictionary() {
 				{ "output_ids", new JList(output_ids.Select(x => (object)x)) }
 			}, result => {
-				// The status comes only from the reply's message name. Any reply content is
-				// ignored.
-				cb_result( new Zalsabex.Status( result.Value.Name ) );
+				// The status comes only from the reply's message name, or from the failed request.
+				// Any reply content is ignored.
+				cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status );
 			});
 		}
 
@@ -73,18 +76,18 @@ namespace Zalsabex.Api.BridgeHiding
 			Request("com.roonlabs.transport:1/ungroup_outputs", new JDictionary() {
 				{ "output_ids", new JList(output_ids.Select(x => (object)x)) }
 			}, result => {
-				cb_result( new Zalsabex.Status( result.Value.Name ) );
+				cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status );
 			});
 		}
 
 		internal void _Mute(string id, ResultCallback cb_result) {
-			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "mute"},{"output_id",id} }, result => cb_result( new Zalsabex.Status( result.Value.Name )));
+			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "mute"},{"output_id",id} }, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
 		}
 		internal void _Unmute(string id, ResultCallback cb_result) {
-			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "unmute"},{"output_id",id} }, result => cb_result( new Zalsabex.Status( result.Value.Name )));
+			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "unmute"},{"output_id",id} }, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
 		}
 		internal void _ToggleMute(string id, ResultCallback cb_result) {
-			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "toggle"},{"output_id",id} }, result => cb_result( new Zalsabex.Status( result.Value.Name )));
+			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "toggle"},{"output_id",id} }, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
 		}
 
 		internal void _ChangeVolume(string id, ChangeVolumeMode how, double volume, ResultCallback cb_result)
@@ -98,7 +101,7 @@ namespace Zalsabex.Api.BridgeHiding
 				case ChangeVolumeMode.RelativeStep: dict.AddValue("how", "relative_step"); break;
 			}
 			dict.AddValue("value", volume);
-			Request("com.roonlabs.transport:1/change_volume", dict, result => cb_result( new Zalsabex.Status( result.Value.Name )));
+			Request("com.roonlabs.transport:1/change_volume", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
 		}
 
 		internal void _ChangeSettings(string id, bool? shuffle, bool? auto_radio, LoopType? loop, ResultCallback cb_result)
@@ -110,15 +113,15 @@ namespace Zalsabex.Api.BridgeHiding
 			dict.AddValueIf(auto_radio.HasValue, "auto_radio", auto_radio.GetValueOrDefault());
 			// The loop mode is sent as the enum member's name.
 			dict.AddValueIf(loop.HasValue, "loop", loop.HasValue ? loop.Value.ToString() : null);
-			Request("com.roonlabs.transport:1/change_settings", dict, result => cb_result( new Zalsabex.Status( result.Value.Name )));
+			Request("com.roonlabs.transport:1/change_settings", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
 		}
 
 		internal void _Seek(string id, SeekType how, int seconds, ResultCallback cb_result) {
 			var dict = new JDictionary();
 			dict.AddValue("zone_or_output_id", id);
-			dict.AddValue("how", how);
+			dict.AddValue("how", how.ToString().ToLower());
 			dict.AddValue("seconds", seconds);
-			Request("com.roonlabs.transport:1/seek", dict, result => cb_result( new Zalsabex.Status( result.Value.Name )));
+			Request("com.roonlabs.transport:1/seek", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
 		}
 
 		internal void _Control(string id, ControlType control, ResultCallback cb_result)
@@ -128,14 +131,14 @@ namespace Zalsabex.Api.BridgeHiding
 			// The member name is lower-cased, so a member named Stop would be sent as "stop".
 			dict.AddValue("control", control.ToString().ToLower());
 			Console.WriteLine("Transportclient, Control, dict.encode: {0}", Zalsabex.JSON.JsonEncode(dict));
-			Request("com.roonlabs.transport:1/control", dict, result => cb_result( new Zalsabex.Status( result.Value.Name )));
+			Request("com.roonlabs.transport:1/control", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
 		}
 
 		internal void _Transfer(string fromid, string toid, ResultCallback cb_result) {
 			var dict = new JDictionary();
 			dict.AddValue("from_zone_or_output_id", fromid);
 			dict.AddValue("to_zone_or_output_id", toid);
-			Request("com.roonlabs.transport:1/transfer_zone", dict, result => cb_result( new Zalsabex.Status( result.Value.Name )));
+			Request("com.roonlabs.transport:1/transfer_zone", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
 		}
 
 		internal void _ToggleStandby(string output_id, string control_key, ResultCallback cb_result) {
@@ -143,14 +146,14 @@ namespace Zalsabex.Api.BridgeHiding
 			dict.AddValue("output_id", output_id);
 			// The control_key field is sent only when a key is given.
 			dict.AddValueIf(control_key != null, "control_key", control_key);
-			Request("com.roonlabs.transport:1/toggle_standby", dict, result => cb_result( new Zalsabex.Status( result.Value.Name )));
+			Request("com.roonlabs.transport:1/toggle_standby", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
 		}
 
 		internal void _Standby(string output_id, string control_key, ResultCallback cb_result) {
 			var dict = new JDictionary();
 			dict.AddValue("output_id", output_id);
 			dict.AddValueIf(control_key != null, "control_key", control_key);
-			Request("com.roonlabs.transport:1/standby", dict, result => cb_result( new Zalsabex.Status( result.Value.Name )));
+			Request("com.roonlabs.transport:1/standby", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
 		}
 
 		internal void _ConvenienceSwitch(string output_id, string control_key, ResultCallback<ConvenienceSwitchResult> cb_result) {
@@ -158,6 +161,7 @@ namespace Zalsabex.Api.BridgeHiding
 			dict.AddValue("output_id", output_id);
 			dict.AddValueIf(control_key != null, "control_key", control_key);
 			Request("com.roonlabs.transport:1/convenience_switch", dict, result => {
+				if (result.IsFailure) { cb_result( result.Status ); return; }
 				var m = result.Value;
 				var response = Utils.ContentAsJSON(m);
 				// Only "Success" and "Failed" are recognised. Any other reply name yields

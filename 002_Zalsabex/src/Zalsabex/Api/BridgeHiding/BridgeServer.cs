@@ -49,6 +49,9 @@ namespace Zalsabex.Api.BridgeHiding
 
             _connections [client_index] = cx;
 
+            // Waits for the next client, so more than one can connect and a client can reconnect.
+            _server.WaitForConnectionAsync (ev_connected);
+
             Debug.WriteTrace ("bridge server, ev_connected 2");
         }
 
@@ -59,8 +62,12 @@ namespace Zalsabex.Api.BridgeHiding
                 NotifyRegister (cx, message);
             } else if (_core != null) {
                 _core.Connection.Request (message, response => {
-                    if (response.Verb == MooVerb.Continue) cx.Continue (response); else cx.Complete (response);
+                    if (response == null) Utils.Complete (cx, "NetworkError");
+                    else if (response.Verb == MooVerb.Continue) cx.Continue (response); else cx.Complete (response);
                 });
+            } else {
+                // No paired server to relay to yet.
+                Utils.Complete (cx, "NotAvailable");
             }
         }
 
