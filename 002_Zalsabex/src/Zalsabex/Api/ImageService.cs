@@ -79,7 +79,7 @@ namespace Zalsabex.Api
 
 		public void SetDisplayOffset(int display_offset, int? level, ResultCallback cb_result)
 		{
-			Request("set_display_offset", new JDictionary("display_offset", display_offset, "level", level), result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+			Request("set_display_offset", new JDictionary("display_offset", display_offset, "level", level), result => cb_result(result.ReplyStatus()));
 		}
 
 		public void Browse(BrowseParams ps, ResultCallback<BrowseResult> cb_result)

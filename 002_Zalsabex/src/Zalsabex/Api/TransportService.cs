@@ -241,7 +241,7 @@ namespace Zalsabex.Api
       Request(
         "group_outputs",
         new JDictionary { { "output_ids", new JList(from x in ids select (object)x) } },
-        result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status)
+        result => cb_result(result.ReplyStatus())
       );
     }
 
@@ -252,23 +252,23 @@ namespace Zalsabex.Api
       Request(
         "ungroup_outputs",
         new JDictionary { { "output_ids", new JList(from x in ids select (object)x) } },
-        result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status)
+        result => cb_result(result.ReplyStatus())
       );
     }
 
     internal void _Mute(string id, ResultCallback cb_result)
     {
-      Request("mute", new JDictionary("how", "mute", "output_id", id), result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+      Request("mute", new JDictionary("how", "mute", "output_id", id), result => cb_result(result.ReplyStatus()));
     }
 
     internal void _Unmute(string id, ResultCallback cb_result)
     {
-      Request("mute", new JDictionary("how", "unmute", "output_id", id), result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+      Request("mute", new JDictionary("how", "unmute", "output_id", id), result => cb_result(result.ReplyStatus()));
     }
 
     internal void _ToggleMute(string id, ResultCallback cb_result)
     {
-      Request("mute", new JDictionary("how", "toggle", "output_id", id), result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+      Request("mute", new JDictionary("how", "toggle", "output_id", id), result => cb_result(result.ReplyStatus()));
     }
 
     internal void _ChangeVolume(string id, ChangeVolumeMode how, double volume, ResultCallback cb_result)
@@ -292,7 +292,7 @@ namespace Zalsabex.Api
       // or relative_step it is an offset.
       dict.AddValue("value", volume);
 
-      Request("change_volume", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+      Request("change_volume", dict, result => cb_result(result.ReplyStatus()));
     }
 
     internal void _ChangeSettings(string id, bool? shuffle, bool? auto_radio, LoopType? loop, ResultCallback cb_result)
@@ -314,7 +314,7 @@ namespace Zalsabex.Api
         dict.AddValue("loop", _get_loop_name((LoopType) loop));
       }
 
-      Request("change_settings", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+      Request("change_settings", dict, result => cb_result(result.ReplyStatus()));
     }
 
     string _get_loop_name(LoopType loop)
@@ -343,7 +343,7 @@ namespace Zalsabex.Api
       dict.AddValue("how", how.ToString().ToLower());
       dict.AddValue("seconds", seconds);
 
-      Request("seek", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+      Request("seek", dict, result => cb_result(result.ReplyStatus()));
     }
 
     internal void _Control(string id, ControlType control, ResultCallback cb_result)
@@ -356,7 +356,7 @@ namespace Zalsabex.Api
       dict.AddValue("control", control.ToString().ToLower());
       System.Console.WriteLine("TransportService, Control, dict.encode: {0}", JSON.JsonEncode(dict));
 
-      Request("control", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+      Request("control", dict, result => cb_result(result.ReplyStatus()));
     }
 
     internal void _Transfer(string fromid, string toid, ResultCallback cb_result)
@@ -366,7 +366,7 @@ namespace Zalsabex.Api
       dict.AddValue("from_zone_or_output_id", fromid);
       dict.AddValue("to_zone_or_output_id", toid);
 
-      Request("transfer_zone", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+      Request("transfer_zone", dict, result => cb_result(result.ReplyStatus()));
     }
 
     internal void _ToggleStandby(string output_id, string control_key, ResultCallback cb_result)
@@ -377,7 +377,7 @@ namespace Zalsabex.Api
       // control_key is left out entirely when null, rather than being sent as a null value.
       dict.AddValueIf(control_key != null, "control_key", control_key);
 
-      Request("toggle_standby", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+      Request("toggle_standby", dict, result => cb_result(result.ReplyStatus()));
     }
 
     internal void _Standby(string output_id, string control_key, ResultCallback cb_result)
@@ -387,7 +387,7 @@ namespace Zalsabex.Api
       dict.AddValue("output_id", output_id);
       dict.AddValueIf(control_key != null, "control_key", control_key);
 
-      Request("standby", dict, result => cb_result(result.IsSuccess ? new Status(result.Value.Name) : result.Status));
+      Request("standby", dict, result => cb_result(result.ReplyStatus()));
     }
 
     internal void _ConvenienceSwitch(string output_id, string control_key, ResultCallback<ConvenienceSwitchResult> cb_result)

@@ -67,6 +67,14 @@ namespace Zalsabex.Api {
         /// Returns null unless the type is exactly "application/json" and the body is not empty; a
         /// JSON body whose top level is not an object also yields null.
         /// </summary>
+        /// <summary>
+        /// The status a reply stands for: a failed request's own status, else the reply's name.
+        /// </summary>
+        public static Status ReplyStatus(this Result<Zalsabex.Moo.MooMessage> result)
+        {
+            return result.IsSuccess ? new Status(result.Value.Name) : result.Status;
+        }
+
         public static JDictionary ContentAsJSON(this Zalsabex.Moo.MooMessage msg) {
             if (msg.ContentType != "application/json")
                 return null;

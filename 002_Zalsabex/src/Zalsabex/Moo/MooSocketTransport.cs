@@ -65,23 +65,19 @@ namespace Zalsabex.Moo
         {
             try
             {
-                // The callback may run on a socket thread; an exception before cb_result is reported
-                // through cb_result as a NetworkError rather than thrown, and one from cb_result
-                // itself is only logged, so the read completes once.
+                // The callback may run on a socket thread; an exception from cb_result is only
+                // logged, not reported through cb_result again, so the read completes once.
                 var err = _socket.ReceiveDataAsync((buf, count) => {
-                    bool completed = false;
                     try
                     {
                         // The received array becomes the read buffer, so _readoff and _readcount
                         // must be reset against it before parsing.
                         _readbuf = buf;
-                        completed = true;
                         cb_result(count);
                     }
                     catch(Exception ex)
                     {
                         Debug.WriteLine("[moo] _read inner exception: {0}", ex.ToString());
-                        if(!completed) cb_result(new Result<int>(Status.NetworkError, ex.ToString()));
                     }
                 });
                 

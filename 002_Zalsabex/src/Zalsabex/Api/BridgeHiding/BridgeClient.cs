@@ -66,7 +66,7 @@ namespace Zalsabex.Api.BridgeHiding
 			}, result => {
 				// The status comes only from the reply's message name, or from the failed request.
 				// Any reply content is ignored.
-				cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status );
+				cb_result( result.ReplyStatus() );
 			});
 		}
 
@@ -76,18 +76,18 @@ namespace Zalsabex.Api.BridgeHiding
 			Request("com.roonlabs.transport:1/ungroup_outputs", new JDictionary() {
 				{ "output_ids", new JList(output_ids.Select(x => (object)x)) }
 			}, result => {
-				cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status );
+				cb_result( result.ReplyStatus() );
 			});
 		}
 
 		internal void _Mute(string id, ResultCallback cb_result) {
-			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "mute"},{"output_id",id} }, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
+			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "mute"},{"output_id",id} }, result => cb_result( result.ReplyStatus()));
 		}
 		internal void _Unmute(string id, ResultCallback cb_result) {
-			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "unmute"},{"output_id",id} }, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
+			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "unmute"},{"output_id",id} }, result => cb_result( result.ReplyStatus()));
 		}
 		internal void _ToggleMute(string id, ResultCallback cb_result) {
-			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "toggle"},{"output_id",id} }, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
+			Request("com.roonlabs.transport:1/mute", new JDictionary {{"how", "toggle"},{"output_id",id} }, result => cb_result( result.ReplyStatus()));
 		}
 
 		internal void _ChangeVolume(string id, ChangeVolumeMode how, double volume, ResultCallback cb_result)
@@ -101,7 +101,7 @@ namespace Zalsabex.Api.BridgeHiding
 				case ChangeVolumeMode.RelativeStep: dict.AddValue("how", "relative_step"); break;
 			}
 			dict.AddValue("value", volume);
-			Request("com.roonlabs.transport:1/change_volume", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
+			Request("com.roonlabs.transport:1/change_volume", dict, result => cb_result( result.ReplyStatus()));
 		}
 
 		internal void _ChangeSettings(string id, bool? shuffle, bool? auto_radio, LoopType? loop, ResultCallback cb_result)
@@ -113,7 +113,7 @@ namespace Zalsabex.Api.BridgeHiding
 			dict.AddValueIf(auto_radio.HasValue, "auto_radio", auto_radio.GetValueOrDefault());
 			// The loop mode is sent as the enum member's name.
 			dict.AddValueIf(loop.HasValue, "loop", loop.HasValue ? loop.Value.ToString() : null);
-			Request("com.roonlabs.transport:1/change_settings", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
+			Request("com.roonlabs.transport:1/change_settings", dict, result => cb_result( result.ReplyStatus()));
 		}
 
 		internal void _Seek(string id, SeekType how, int seconds, ResultCallback cb_result) {
@@ -121,7 +121,7 @@ namespace Zalsabex.Api.BridgeHiding
 			dict.AddValue("zone_or_output_id", id);
 			dict.AddValue("how", how.ToString().ToLower());
 			dict.AddValue("seconds", seconds);
-			Request("com.roonlabs.transport:1/seek", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
+			Request("com.roonlabs.transport:1/seek", dict, result => cb_result( result.ReplyStatus()));
 		}
 
 		internal void _Control(string id, ControlType control, ResultCallback cb_result)
@@ -131,14 +131,14 @@ namespace Zalsabex.Api.BridgeHiding
 			// The member name is lower-cased, so a member named Stop would be sent as "stop".
 			dict.AddValue("control", control.ToString().ToLower());
 			Console.WriteLine("Transportclient, Control, dict.encode: {0}", Zalsabex.JSON.JsonEncode(dict));
-			Request("com.roonlabs.transport:1/control", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
+			Request("com.roonlabs.transport:1/control", dict, result => cb_result( result.ReplyStatus()));
 		}
 
 		internal void _Transfer(string fromid, string toid, ResultCallback cb_result) {
 			var dict = new JDictionary();
 			dict.AddValue("from_zone_or_output_id", fromid);
 			dict.AddValue("to_zone_or_output_id", toid);
-			Request("com.roonlabs.transport:1/transfer_zone", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
+			Request("com.roonlabs.transport:1/transfer_zone", dict, result => cb_result( result.ReplyStatus()));
 		}
 
 		internal void _ToggleStandby(string output_id, string control_key, ResultCallback cb_result) {
@@ -146,14 +146,14 @@ namespace Zalsabex.Api.BridgeHiding
 			dict.AddValue("output_id", output_id);
 			// The control_key field is sent only when a key is given.
 			dict.AddValueIf(control_key != null, "control_key", control_key);
-			Request("com.roonlabs.transport:1/toggle_standby", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
+			Request("com.roonlabs.transport:1/toggle_standby", dict, result => cb_result( result.ReplyStatus()));
 		}
 
 		internal void _Standby(string output_id, string control_key, ResultCallback cb_result) {
 			var dict = new JDictionary();
 			dict.AddValue("output_id", output_id);
 			dict.AddValueIf(control_key != null, "control_key", control_key);
-			Request("com.roonlabs.transport:1/standby", dict, result => cb_result( result.IsSuccess ? new Zalsabex.Status( result.Value.Name ) : result.Status));
+			Request("com.roonlabs.transport:1/standby", dict, result => cb_result( result.ReplyStatus()));
 		}
 
 		internal void _ConvenienceSwitch(string output_id, string control_key, ResultCallback<ConvenienceSwitchResult> cb_result) {
