@@ -227,7 +227,7 @@ namespace Zalsabex
 						{
 							ipaddress = ipaddress,
 						};
-						iface.recv_server = new UDPServer("0.0.0.0", (int)SOOD_PORT, 32768, type);
+						iface.recv_server = new UDPServer("0.0.0.0", SOOD_PORT, 32768, type);
 						iface.recv_server.EnableUDPServer();
 						// For whatever reason, port '0' means "assign from the 'ephemeral' blessed higher-numbered port range, but there
 						//  is no way to discover the OS-assigned port, wat.
@@ -314,7 +314,6 @@ namespace Zalsabex
 						p[key] = value;
 					}
 					try {
-						Action dumbmethod = null,dumbmethod2=null;
 						Guid tid = Guid.Empty;
 						try { tid = new Guid(p["_tid"]); } catch { }
 						p.Remove("_tid");
@@ -334,20 +333,20 @@ namespace Zalsabex
 						{
 							if(DiscoveryTrace) Debug.WriteLine("[SOOD] UDP GOT RESPONSE PKT");
 
-							AddTimer(10, dumbmethod??(dumbmethod=()=>{
+							AddTimer(10, () => {
 								Transaction t;
 								bool callback;
 								lock(_lock) {
 									callback = _responses.TryGetValue(tid, out t) && t.ResponseCallback != null;
 								}
 								if (callback) t.ResponseCallback(endpoint.Address, p);
-							}));
+							});
 						}
 						else
 						{
 							if(DiscoveryTrace) Debug.WriteLine("[SOOD] UDP GOT QUERY PKT");
 
-							AddTimer(10, dumbmethod2??(dumbmethod2=()=>{
+							AddTimer(10, () => {
 								lock(_lock) {
 									Transaction t;
 									if (_responses.TryGetValue(tid, out t)) return;
@@ -355,7 +354,7 @@ namespace Zalsabex
 								}
 								AddTimer(10000, () => { lock(_lock) _responses.Remove(tid); });
 								if (MessageReceived != null) MessageReceived(endpoint.Address, p, (Dictionary<string, string> map) => _Respond(server, endpoint, tid, map));
-							}));
+							});
 						}
 					} catch (Exception app_ex) {
 						Debug.WriteLine("[SOOD] error app-handling pkt: {0}", app_ex.ToString());

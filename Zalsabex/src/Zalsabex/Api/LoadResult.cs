@@ -14,7 +14,7 @@ namespace Zalsabex.Api
             this.Items = (from x in jd.GetListOrEmpty("items") select new BrowseItem(x as JDictionary)).ToList<BrowseItem>();
             this.Offset = jd.GetInt("offset");
             // A "list" value that is not a dictionary reaches BrowseList as null.
-            this.List = new BrowseList(((object)jd).GetObject("list") as JDictionary);
+            this.List = new BrowseList(jd.GetObject("list") as JDictionary);
         }
 
         public IList<BrowseItem> Items { get; set; }

@@ -20,7 +20,7 @@ namespace Zalsabex.Api
 
 		protected void Request(string name, ResultCallback<MooMessage> cb_result) 
 		{
-			Request (name, (JDictionary)null, cb_result);
+			Request (name, null, cb_result);
 		}
 
 		protected void Request(string name, JDictionary jd, ResultCallback<MooMessage> cb_result)

@@ -82,7 +82,7 @@ namespace Zalsabex.Api {
             if (json.ContainsKey("values")) {
                 // Keys are cast to string and values are kept as the JSON objects they were parsed
                 // to.
-                Values = json.GetJDictionary("values").ToDictionary(kvp => (string)kvp.Key, kvp => (object)kvp.Value);
+                Values = json.GetJDictionary("values").ToDictionary(kvp => (string)kvp.Key, kvp => kvp.Value);
             } else {
                 Values = null;
             }

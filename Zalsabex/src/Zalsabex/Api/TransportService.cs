@@ -303,11 +303,11 @@ namespace Zalsabex.Api
       // Only the settings that are given are sent, so unspecified settings keep their current
       // values on the server.
       if (shuffle != null) {
-        dict.AddValue("shuffle", (bool)shuffle);
+        dict.AddValue("shuffle", shuffle);
       }
 
       if (auto_radio != null) {
-        dict.AddValue("auto_radio", (bool)auto_radio);
+        dict.AddValue("auto_radio", auto_radio);
       }
 
       if (loop != null) {
