@@ -28,10 +28,10 @@ namespace Zalsabex.Api.BridgeHiding
 			// The key is optional and may be null. Commands send it unchanged.
 			ControlKey = json.GetOptString("control_key");
 			DisplayName = json.GetString("display_name");
-			SourceStatus parse_SourceStatus;
+			SourceStatus status;
 			// An unrecognised status leaves the enum default, because the instance is always new.
-			if (Utils.Enum_TryParse(json.GetString("status"), true, out parse_SourceStatus))
-				Status = parse_SourceStatus;
+			if (Utils.Enum_TryParse(json.GetString("status"), true, out status))
+				Status = status;
 			SupportsStandby = json.GetBool("supports_standby");
 		}
 

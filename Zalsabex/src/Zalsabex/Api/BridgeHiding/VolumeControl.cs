@@ -27,10 +27,10 @@ namespace Zalsabex.Api.BridgeHiding
 
 		internal void Load(JDictionary json)
 		{
-			VolumeControlType parse_VolumeControlType;
+			VolumeControlType type;
 			// An unrecognised type string keeps the previous Type.
-			if (Utils.Enum_TryParse(json.GetString("type"), true, out parse_VolumeControlType))
-				Type = parse_VolumeControlType;
+			if (Utils.Enum_TryParse(json.GetString("type"), true, out type))
+				Type = type;
 			// Nothing here checks that Value lies between Min and Max or lines up with Step.
 			Min = json.GetDouble("min");
 			Max = json.GetDouble("max");

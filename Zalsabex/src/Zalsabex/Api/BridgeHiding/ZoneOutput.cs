@@ -85,11 +85,11 @@ namespace Zalsabex.Api.BridgeHiding
 
 			Debug.WriteTrace("zoneoutput, load 1");
 
-			ZoneState parse_ZoneState;
+			ZoneState state;
 			// An unrecognised state string leaves State unchanged, or at its default value on the
 			// first load.
-			if (Utils.Enum_TryParse(json.GetString("state"), true, out parse_ZoneState))
-				State = parse_ZoneState;
+			if (Utils.Enum_TryParse(json.GetString("state"), true, out state))
+				State = state;
 			SeekPosition = json.GetOptInt("seek_position");
 
 			Debug.WriteTrace("zoneoutput, load 2");
@@ -111,7 +111,7 @@ namespace Zalsabex.Api.BridgeHiding
 
 			// First throws if "outputs" is missing, empty or has no entry for this output id, so
 			// every payload must list this output.
-			var info = ((IEnumerable<object>)json.GetListOrEmpty("outputs")).First(x => x.GetString("output_id") == _outputid);
+			var info = json.GetListOrEmpty("outputs").First(x => x.GetString("output_id") == _outputid);
 
 			Debug.WriteTrace("zoneoutput, load 4.5");
 
@@ -121,7 +121,7 @@ namespace Zalsabex.Api.BridgeHiding
 
 			Debug.WriteTrace("zoneoutput, load 5");
 
-			foreach (var sc in ((IEnumerable<object>)info.GetListOrEmpty("source_controls")).Select(x => new SourceControl(this, _client, (JDictionary)x)))
+			foreach (var sc in info.GetListOrEmpty("source_controls").Select(x => new SourceControl(this, _client, (JDictionary)x)))
 				SourceControls.Add(sc);
 
 			Debug.WriteTrace("zoneoutput, load 6");
