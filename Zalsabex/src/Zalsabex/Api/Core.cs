@@ -77,7 +77,7 @@ namespace Zalsabex.Api
 			var ip_address = _discoverydata.IPAddress;
 			var tcpport = _discoverydata.TcpPort;
 			Debug.WriteLine(	"Connecting to {0}:{1}", ip_address, tcpport );
-			var tcpClient = new Crestron.SimplSharp.CrestronSockets.TCPClient( (ip_address.ToString()), tcpport, 32768);
+			var tcpClient = new Crestron.SimplSharp.CrestronSockets.TCPClient( (ip_address.ToString()), tcpport, MooConstants.DefaultReadBufferSize);
 			// Disabling Nagle sends small messages without delay. If the setting throws, the
 			// connection continues with the default.
 			try { tcpClient.Nagle = false; }

@@ -22,7 +22,7 @@ namespace Zalsabex.Moo {
     }
 
     public class MooMessageFormatter {
-        int _max_message_size = 16 * 1024 * 1024; // 16MB
+        int _max_message_size = MooConstants.DefaultMaxMessageSize;
 
         public MooMessageFormatter() { }
 
@@ -96,7 +96,7 @@ namespace Zalsabex.Moo {
             return TryParse(data, 0, data.Length, out message);
         }
 
-        int _max_message_size = 16 * 1024 * 1024; // 16MB
+        int _max_message_size = MooConstants.DefaultMaxMessageSize;
 
         public MooMessageParser() {
             Reset();

@@ -23,14 +23,14 @@ namespace Zalsabex.Moo
         }
         
         // read buffer
-        byte[] _readbuf               = new byte[32 * 1024];
+        byte[] _readbuf               = new byte[MooConstants.DefaultReadBufferSize];
         /// <summary>
         /// Setting this replaces the buffer, but each completed read swaps in the socket's own
         /// array, so the size only holds until the first read.
         /// </summary>
         public int ReadBufferSize
         {
-            get { return _readbuf == null ? 32 * 1024 : _readbuf.Length; }
+            get { return _readbuf == null ? MooConstants.DefaultReadBufferSize : _readbuf.Length; }
             set { _readbuf = new byte[value]; }
         }
 

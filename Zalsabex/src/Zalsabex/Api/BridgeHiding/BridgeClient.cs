@@ -35,7 +35,7 @@ namespace Zalsabex.Api.BridgeHiding
 		public void Init(Action conn_cb)
 		{
 			Debug.WriteTrace("bridge client constructor, name: {0}",_name);
-			var client = new Crestron.SimplSharp.CrestronSockets.TCPClient(new Crestron.SimplSharp.IPEndPoint(Crestron.SimplSharp.IPAddress.Parse(ServerAddress), 9001), 32768);
+			var client = new Crestron.SimplSharp.CrestronSockets.TCPClient(new Crestron.SimplSharp.IPEndPoint(Crestron.SimplSharp.IPAddress.Parse(ServerAddress), 9001), MooConstants.DefaultReadBufferSize);
             // Any error while turning off Nagle is ignored, so the connection attempt still goes
             // ahead.
             try { client.Nagle = false; } catch { }

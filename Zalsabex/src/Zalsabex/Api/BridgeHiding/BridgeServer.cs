@@ -12,7 +12,7 @@ namespace Zalsabex.Api.BridgeHiding
         {
             Debug.WriteTrace ("bridge server ctor 1");
 
-            _server = new TCPServer ("0.0.0.0", 9001, 32768, Crestron.SimplSharp.EthernetAdapterType.EthernetUnknownAdapter, 256);
+            _server = new TCPServer ("0.0.0.0", 9001, MooConstants.DefaultReadBufferSize, Crestron.SimplSharp.EthernetAdapterType.EthernetUnknownAdapter, 256);
             _server.WaitForConnectionAsync ((server, client_index) => {
                 Debug.WriteTrace ("bridge server connect callback, index: {0}", client_index);
                 ev_connected (server, client_index);
