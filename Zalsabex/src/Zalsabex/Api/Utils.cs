@@ -64,10 +64,6 @@ namespace Zalsabex.Api {
         }
 
         /// <summary>
-        /// Returns null unless the type is exactly "application/json" and the body is not empty; a
-        /// JSON body whose top level is not an object also yields null.
-        /// </summary>
-        /// <summary>
         /// The status a reply stands for: a failed request's own status, else the reply's name.
         /// </summary>
         public static Status ReplyStatus(this Result<Zalsabex.Moo.MooMessage> result)
@@ -75,6 +71,10 @@ namespace Zalsabex.Api {
             return result.IsSuccess ? new Status(result.Value.Name) : result.Status;
         }
 
+        /// <summary>
+        /// Returns null unless the type is exactly "application/json" and the body is not empty; a
+        /// JSON body whose top level is not an object also yields null.
+        /// </summary>
         public static JDictionary ContentAsJSON(this Zalsabex.Moo.MooMessage msg) {
             if (msg.ContentType != "application/json")
                 return null;
