@@ -270,7 +270,7 @@ namespace RendaTia
                     // The delay is whatever remains of the 50 ms window. For example, 30 ms after
                     // the last send the timer fires in 20 ms. Inside the callback the stopwatch
                     // has reached 50 ms, so the send goes through at once.
-                    CTimer timer = new CTimer((x) =>
+                    new CTimer((x) =>
                     {
                         _vol_timer_pending = false;
                         _change_volume(_vol_value_pending);
@@ -434,7 +434,7 @@ namespace RendaTia
             if (changed)
             {
                 int seq = _seek_seq = _seek_seq + 1;
-                CTimer timer = new CTimer(
+                new CTimer(
                 (x) => {
                     // The output or track can change during the 50 ms delay, so the check is
                     // repeated inside the timer.
@@ -459,7 +459,7 @@ namespace RendaTia
             if (changed)
             {
                 int seq = _seek_seq = _seek_seq + 1;
-                CTimer timer = new CTimer(
+                new CTimer(
                 (x) =>
                 {
                     if (_output == null || _output.Zone.NowPlaying == null || !_output.Zone.NowPlaying.Length.HasValue) return;
@@ -741,13 +741,13 @@ namespace RendaTia
             if (val == 0) return;
             if (_output == null) return;
 
-            // The value returned here is not used. The increment itself makes any outstanding
-            // volume callback stale, so it will not clear the pending flag.
-            int val_norm_ushort = Interlocked.Increment(ref _vol_seq);
+            // The increment makes any outstanding volume callback stale, so it will not clear the
+            // pending flag.
+            Interlocked.Increment(ref _vol_seq);
             double range = _output.Volume.Max - _output.Volume.Min;
             // This maps min..max onto 0..65535. For example, with min -80, max 0 and val -40:
             // 65535 * 40 / 80 = 32767.
-            int val_normalized = (int)(65535 * ((double)(val - _output.Volume.Min) / range));
+            int val_normalized = (int)(65535 * ((val - _output.Volume.Min) / range));
 
             lock (_sync)
             {
@@ -960,7 +960,7 @@ namespace RendaTia
                     vol_max_ = (short)_output.Volume.Max;
                     range = _output.Volume.Max - _output.Volume.Min;
                     vol_new = (short)_output.Volume.Value;
-                    vol_norm_ushort = (int)(65535.0 * (((double)_output.Volume.Value - _output.Volume.Min) / range));
+                    vol_norm_ushort = (int)(65535.0 * ((_output.Volume.Value - _output.Volume.Min) / range));
                     is_muted = _output.Volume.IsMuted;
                     vol_type_str = _output.Volume.Type.ToString();
                 }
@@ -976,7 +976,7 @@ namespace RendaTia
             {
                 if (!_last_is_available_fb.HasValue || is_available != _last_is_available_fb.Value)
                 {
-                    _dev_mod.IsAvailable_Write(is_available ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsAvailable_Write(is_available ? 1 : 0);
                     _last_is_available_fb = is_available;
                 }
                 if (_last_zone_name_fb != zone_name)
@@ -986,92 +986,92 @@ namespace RendaTia
                 }
                 if (!_last_supports_standby_fb.HasValue || supports_standby != _last_supports_standby_fb.Value)
                 {
-                    _dev_mod.SupportsStandby_Write(supports_standby ? (ushort)1 : (ushort)0);
+                    _dev_mod.SupportsStandby_Write(supports_standby ? 1 : 0);
                     _last_supports_standby_fb = supports_standby;
                 }
                 if (!_last_supports_convenienceswitch_fb.HasValue || supports_convenienceswitch != _last_supports_convenienceswitch_fb.Value)
                 {
-                    _dev_mod.SupportsConvenienceSwitch_Write(supports_convenienceswitch ? (ushort)1 : (ushort)0);
+                    _dev_mod.SupportsConvenienceSwitch_Write(supports_convenienceswitch ? 1 : 0);
                     _last_supports_convenienceswitch_fb = supports_convenienceswitch;
                 }
                 if (!_last_play_fb.HasValue || state_playing != _last_play_fb.Value)
                 {
-                    _dev_mod.Playing_Write(state_playing ? (ushort)1 : (ushort)0);
+                    _dev_mod.Playing_Write(state_playing ? 1 : 0);
                     _last_play_fb = state_playing;
                 }
                 if (!_last_pause_fb.HasValue || state_paused != _last_pause_fb.Value)
                 {
-                    _dev_mod.Paused_Write(state_paused ? (ushort)1 : (ushort)0);
+                    _dev_mod.Paused_Write(state_paused ? 1 : 0);
                     _last_pause_fb = state_paused;
                 }
                 if (!_last_loading_fb.HasValue || state_loading != _last_loading_fb.Value)
                 {
-                    _dev_mod.Loading_Write(state_loading ? (ushort)1 : (ushort)0);
+                    _dev_mod.Loading_Write(state_loading ? 1 : 0);
                     _last_loading_fb = state_loading;
                 }
                 if (!_last_stopped_fb.HasValue || state_stopped != _last_stopped_fb.Value)
                 {
-                    _dev_mod.Stopped_Write(state_stopped ? (ushort)1 : (ushort)0);
+                    _dev_mod.Stopped_Write(state_stopped ? 1 : 0);
                     _last_stopped_fb = state_stopped;
                 }
                 if (!_last_next_allowed_fb.HasValue || is_next_allowed != _last_next_allowed_fb.Value)
                 {
-                    _dev_mod.IsNextAllowed_Write(is_next_allowed ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsNextAllowed_Write(is_next_allowed ? 1 : 0);
                     _last_next_allowed_fb = is_next_allowed;
                 }
                 if (!_last_prev_allowed_fb.HasValue || is_prev_allowed != _last_prev_allowed_fb.Value)
                 {
-                    _dev_mod.IsPreviousAllowed_Write(is_prev_allowed ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsPreviousAllowed_Write(is_prev_allowed ? 1 : 0);
                     _last_prev_allowed_fb = is_prev_allowed;
                 }
                 if (!_last_pause_allowed_fb.HasValue || is_pause_allowed != _last_pause_allowed_fb.Value)
                 {
-                    _dev_mod.IsPauseAllowed_Write(is_pause_allowed ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsPauseAllowed_Write(is_pause_allowed ? 1 : 0);
                     _last_pause_allowed_fb = is_pause_allowed;
                 }
                 if (!_last_seek_allowed_fb.HasValue || is_seek_allowed != _last_seek_allowed_fb.Value)
                 {
-                    _dev_mod.IsSeekallowed_Write(is_seek_allowed ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsSeekallowed_Write(is_seek_allowed ? 1 : 0);
                     _last_seek_allowed_fb = is_seek_allowed;
                 }
                 if (!_last_play_allowed_fb.HasValue || is_play_allowed != _last_play_allowed_fb.Value)
                 {
-                    _dev_mod.IsPlayAllowed_Write(is_play_allowed ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsPlayAllowed_Write(is_play_allowed ? 1 : 0);
                     _last_play_allowed_fb = is_play_allowed;
                 }
                 if (!_last_volume_fixed_fb.HasValue || isVolumeFixed != _last_volume_fixed_fb.Value)
                 {
-                    _dev_mod.IsVolumeFixed_Write(isVolumeFixed ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsVolumeFixed_Write(isVolumeFixed ? 1 : 0);
                     _last_volume_fixed_fb = isVolumeFixed;
                 }
                 if (!_last_show_seek_position_fb.HasValue || is_position_available != _last_show_seek_position_fb.Value)
                 {
-                    _dev_mod.ShowSeekPosition_Write(is_position_available ? (ushort)1 : (ushort)0);
+                    _dev_mod.ShowSeekPosition_Write(is_position_available ? 1 : 0);
                     _last_show_seek_position_fb = is_position_available;
                 }
                 if (!_last_show_length_fb.HasValue || show_length != _last_show_length_fb.Value)
                 {
-                    _dev_mod.ShowLength_Write(show_length ? (ushort)1 : (ushort)0);
+                    _dev_mod.ShowLength_Write(show_length ? 1 : 0);
                     _last_show_length_fb = show_length;
                 }
                 if (!_last_shuffle_fb.HasValue || is_shuffle != _last_shuffle_fb.Value)
                 {
-                    _dev_mod.IsShuffle_Write(is_shuffle ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsShuffle_Write(is_shuffle ? 1 : 0);
                     _last_shuffle_fb = is_shuffle;
                 }
                 if (!_last_loop_fb.HasValue || is_loop != _last_loop_fb.Value)
                 {
-                    _dev_mod.IsLoop_Write(is_loop ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsLoop_Write(is_loop ? 1 : 0);
                     _last_loop_fb = is_loop;
                 }
                 if (!_last_loop_one_fb.HasValue || is_loop_1 != _last_loop_one_fb.Value)
                 {
-                    _dev_mod.IsLoopOne_Write(is_loop_1 ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsLoopOne_Write(is_loop_1 ? 1 : 0);
                     _last_loop_one_fb = is_loop_1;
                 }
                 if (!_last_auto_radio_fb.HasValue || is_auto_radio_on != _last_auto_radio_fb.Value)
                 {
-                    _dev_mod.IsAutoRadio_Write(is_auto_radio_on ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsAutoRadio_Write(is_auto_radio_on ? 1 : 0);
                     _last_auto_radio_fb = is_auto_radio_on;
                 }
                 if (_last_one_line_one_fb != track_one_line_one)
@@ -1147,7 +1147,7 @@ namespace RendaTia
                 }
                 if (!_last_mute_fb.HasValue || is_muted != _last_mute_fb.Value)
                 {
-                    _dev_mod.IsMuted_Write(is_muted ? (ushort)1 : (ushort)0);
+                    _dev_mod.IsMuted_Write(is_muted ? 1 : 0);
                     _last_mute_fb = is_muted;
                 }
                 if (_last_volume_type_fb != vol_type_str)
