@@ -74,8 +74,7 @@ namespace RendaTia
 					// keys are numeric, but were represented as strings
 					_values = jo.ToDictionary(kvp => int.Parse((string)kvp.Key), kvp => kvp.Value);
 
-					var x = new Dictionary<int, object>(_values);
-					Service.UpdateSettings(x.ToDictionary(k => k.Key.ToString(), k => k.Value), _layout, false);
+					Service.UpdateSettings(_values.ToDictionary(k => k.Key.ToString(), k => k.Value), _layout, false);
 				}
 			}
 			// This runs even when no token was found, so the current values are always written
@@ -98,8 +97,7 @@ namespace RendaTia
 					_outputid_from_id[idx] = "";
 			}
 			_layout = _MakeLayout();
-			var x = new Dictionary<int, object>(_values);
-			Service.UpdateSettings(x.ToDictionary(k => k.Key.ToString(), k => k.Value), _layout, false);
+			Service.UpdateSettings(_values.ToDictionary(k => k.Key.ToString(), k => k.Value), _layout, false);
 			Debug.WriteTrace("RendaTia.SettingService.UpdateNames complete");
 			OnChanged();
 		}

@@ -66,8 +66,7 @@ namespace RendaTia
 				// is set.
 				CRPC_Read += new simplstringcallback( ev_crpc_in );
 				_connection = new CRPCConnectionHelper.CRPCConnection();
-				var simplsharpstringcallback = new Crestron.CRPC.simplsharpstringcallback( CRPC_Write );
-				_connection.Initialize( simplsharpstringcallback, 41800, 0, true, true );
+				_connection.Initialize( new Crestron.CRPC.simplsharpstringcallback( CRPC_Write ), 41800, 0, true, true );
 				_try_register();
 			}
 		}

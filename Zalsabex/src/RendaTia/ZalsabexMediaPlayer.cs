@@ -201,7 +201,6 @@ namespace RendaTia
         /// </summary>
         private void debounced_ev_zone_changed()
         {
-            bool ms = true;
             WriteDebug("ev_zone_changed");
             var actions = new List<string>();
             var playername = " ";
@@ -289,7 +288,7 @@ namespace RendaTia
 
                     // Shuffle is reported as 1 when on and 0 otherwise.
                     if (_output.Zone.Settings.Shuffle == false) shuffle = 0;
-                    if (_output.Zone.Settings.Shuffle == ms) shuffle = 1;
+                    if (_output.Zone.Settings.Shuffle == true) shuffle = 1;
                 }
 
                 // Whenever an output with a zone exists, menus, shuffle and repeat are offered,

@@ -262,14 +262,14 @@ namespace RendaTia
 
       // The handler is copied first so an unsubscribe between the null check and the call cannot
       // leave a null delegate.
-      var statuseventarg = StatusMsgMenuChanged;
-      if (statuseventarg != null)
+      var handler = StatusMsgMenuChanged;
+      if (handler != null)
       {
 		    try
 		    {
 		      lock (_lock)
 		      {
-			      statuseventarg(this, new MenuStatusMsgEventArgs(s.text, s.timeoutSec, s.userInputRequired, s.initialUserInput, s.show, s.textForItems, s.localExit));
+			      handler(this, new MenuStatusMsgEventArgs(s.text, s.timeoutSec, s.userInputRequired, s.initialUserInput, s.show, s.textForItems, s.localExit));
       		}
   		  }
         catch { }
@@ -292,14 +292,14 @@ namespace RendaTia
         localExit = true
       };
 
-      var statuseventarg = StatusMsgMenuChanged;
-      if (statuseventarg != null)
+      var handler = StatusMsgMenuChanged;
+      if (handler != null)
       {
         lock (_lock)
         {
 		      try
 		      {
-			      statuseventarg(this, new MenuStatusMsgEventArgs(s.text, s.timeoutSec, s.userInputRequired, s.initialUserInput, s.show, s.textForItems, s.localExit));
+			      handler(this, new MenuStatusMsgEventArgs(s.text, s.timeoutSec, s.userInputRequired, s.initialUserInput, s.show, s.textForItems, s.localExit));
 
 
         	}
@@ -391,8 +391,7 @@ namespace RendaTia
           item--;
           if (_current != null && _current_items.ContainsKey(item))
           {
-            var item2 = _current_items[item];
-            SelectItem(item2, null, false, null);
+            SelectItem(_current_items[item], null, false, null);
           }
         }
       }
