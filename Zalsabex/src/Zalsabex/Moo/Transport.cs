@@ -16,7 +16,7 @@ namespace Zalsabex.Moo
     /// </summary>
     public delegate void SendCallback(int count);
     /// <summary>
-    /// MOO message transport interface. Transports given to MooSocket
+    /// MOO message transport interface. Transports given to MooConnection
     /// must implement this interface.
     /// </summary>
     public interface MooTransport : IDisposable
